@@ -1,0 +1,15 @@
+using RoR2;
+
+namespace Cinderwake.Achievements
+{
+    /// <summary>
+    /// Grand Mastery: beat the game or obliterate on Typhoon or any Eclipse level. Eclipse
+    /// scales like Monsoon, so it is told apart by its index; Typhoon scales above 3.5.
+    /// </summary>
+    [RegisterAchievement("CinderwakeGrandMastery", "Skins.Cinderwake.GrandMastery", null, 5u)]
+    public class CinderwakeGrandMasteryAchievement : CinderwakeRunEndAchievement
+    {
+        protected override bool Counts(Run run, GameEndingDef ending) =>
+            BeatenOrObliterated(ending) && (Scaling(run) >= 3.5f || run.selectedDifficulty >= DifficultyIndex.Eclipse1);
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace Tests
+{
+    // A throwaway game folder with the example's plug-ins, and one run of the example on a script.
+    public sealed class Game
+    {
+        public static readonly string ExampleDir = typeof(Game).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+            .First(a => a.Key == "ExampleDir").Value;
+
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "cinderwake-test-" + Guid.NewGuid().ToString("N"));
+        public string Plugins => Path.Combine(Root, "BepInEx", "plugins");
+        public string Config => Path.Combine(Root, "BepInEx", "config", "com.cinderwake.survivor.cfg");
+        public string Log => File.ReadAllText(Path.Combine(Root, "BepInEx", "LogOutput.log"));
+
+        public Game()
+        {
+            foreach (var f in Directory.GetFiles(Path.Combine(ExampleDir, "BepInEx", "plugins"), "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(Plugins, Path.GetRelativePath(Path.Combine(ExampleDir, "BepInEx", "plugins"), f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+        }
+
+        // Runs the example with the given commands (one per line) and returns what it printed.
+        public string Play(string script, params string[] options)
+        {
+            var file = Path.Combine(Root, "script.txt");
+            File.WriteAllText(file, script);
+            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var a in new[] { Path.Combine(ExampleDir, "cinderwake-example.dll"), "--game", Root }.Concat(options).Append(file))
+                psi.ArgumentList.Add(a);
+            using var p = Process.Start(psi);
+            var errTask = p.StandardError.ReadToEndAsync();
+            var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output + errTask.Result;
+        }
+    }
+}
