@@ -83,9 +83,14 @@ namespace Example
                     CharacterSelect.Select(a[1]);
                     Console.WriteLine("survivors: " + string.Join(", ", SurvivorCatalog.allSurvivorDefs.Select(s => s.cachedName)));
                     break;
-                case "skill": CharacterSelect.SetSkillVariant(Slot(a[1]), int.Parse(a[2])); break;
+                case "skill":
+                    Console.WriteLine(CharacterSelect.SetSkillVariant(Slot(a[1]), int.Parse(a[2])) ? "skill " + a[1] + " " + a[2] + " picked" : "no such skill");
+                    break;
                 case "skin":
-                    Console.WriteLine(CharacterSelect.SetSkin(uint.Parse(a[1])) ? "skin " + a[1] + " picked" : "skin " + a[1] + " refused: locked");
+                    var skins = CharacterSelect.BodySkins();
+                    var n = uint.Parse(a[1]);
+                    Console.WriteLine("skin " + a[1] + " " + Language.GetString(skins[n].nameToken) + (skins[n].icon != null ? " (icon)" : "")
+                        + (CharacterSelect.SetSkin(n) ? " picked" : " refused: locked"));
                     break;
                 case "run": Run.Begin(Difficulty(a[1])); break;
                 case "stage": Run.instance.AdvanceStage(a[1]); break;

@@ -13,7 +13,7 @@ namespace Cinderwake
 
         /// <summary>
         /// The hand's world position, or the body's core when the model or the bone is missing
-        /// (e.g. a body whose model failed to attach still shoots from its chest).
+        /// (e.g. a body whose model failed to attach still shoots from its core).
         /// </summary>
         public static Vector3 HandPos(CharacterBody body, bool left)
         {

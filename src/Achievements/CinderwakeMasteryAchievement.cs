@@ -2,7 +2,10 @@ using RoR2;
 
 namespace Cinderwake.Achievements
 {
-    /// <summary>Mastery: beat the game or obliterate on Monsoon or harder (scaling 3 and up, so Rainstorm's 2 does not count).</summary>
+    /// <summary>
+    /// Mastery: beat the game or obliterate on Monsoon or harder. Monsoon scales 3, so it
+    /// counts, and Rainstorm's 2 does not.
+    /// </summary>
     [RegisterAchievement("CinderwakeMastery", "Skins.Cinderwake.Mastery", null, 5u)]
     public class CinderwakeMasteryAchievement : CinderwakeRunEndAchievement
     {
