@@ -74,7 +74,8 @@ namespace Example
 
         static bool Do(string[] a)
         {
-            var pc = PlayerCharacterMasterController.instances.FirstOrDefault();
+            // The newest: a torn-down run's controller stays listed until the frame destroys it.
+            var pc = PlayerCharacterMasterController.instances.LastOrDefault();
             switch (a[0])
             {
                 case "quit": return false;
@@ -84,7 +85,10 @@ namespace Example
                     Console.WriteLine("survivors: " + string.Join(", ", SurvivorCatalog.allSurvivorDefs.Select(s => s.cachedName)));
                     break;
                 case "skill":
-                    Console.WriteLine(CharacterSelect.SetSkillVariant(Slot(a[1]), int.Parse(a[2])) ? "skill " + a[1] + " " + a[2] + " picked" : "no such skill");
+                    var pick = CharacterSelect.SetSkillVariant(Slot(a[1]), int.Parse(a[2]))
+                        ? CharacterSelect.survivor.bodyPrefab.GetComponent<SkillLocator>().GetSkill(Slot(a[1])).skillFamily.variants[int.Parse(a[2])].skillDef : null;
+                    Console.WriteLine(pick != null ? "skill " + a[1] + " " + a[2] + " picked: " + Language.GetString(pick.skillNameToken) + ": "
+                        + Language.GetString(pick.skillDescriptionToken) : "no such skill");
                     break;
                 case "skin":
                     var skins = CharacterSelect.BodySkins();
@@ -162,6 +166,7 @@ namespace Example
                     body.name, hc.health, hc.fullHealth, V(body.transform.position), heat != null ? (float)heat.GetType().GetField("heat").GetValue(heat) : 0f,
                     motor.isGrounded ? "grounded" : "airborne", motor.jumpCount, body.moveSpeed, body.isSprinting));
                 Console.WriteLine("buffs: " + Buffs(body));
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "per level: +{0:0.##} hp +{1:0.##} damage", body.levelMaxHealth, body.levelDamage));
                 var sl = body.skillLocator;
                 foreach (var s in new[] { sl.primary, sl.secondary, sl.utility, sl.special })
                     Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "skill {0}: {1} stock {2}/{3} cooldown {4:0.00}",
@@ -180,6 +185,10 @@ namespace Example
             Util.playedSounds.Clear();
             Console.WriteLine("effects: " + string.Join(", ", EffectManager.spawned));
             EffectManager.spawned.Clear();
+            // The mod's own effects (CinderwakeVFX objects) alive now.
+            Console.WriteLine("vfx: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Transform>()
+                .Where(t => t.name.StartsWith("CW_") && !t.name.StartsWith("CW_Anchor_")).Select(t => t.name + (t.parent != null ? " on " + t.parent.name : ""))
+                .GroupBy(n => n).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
             foreach (var c in Chat.log) Console.WriteLine("chat: " + c);
             Chat.log.Clear();
             PrintGui();

@@ -34,7 +34,6 @@ namespace Cinderwake.SkillStates
             }
 
             CinderwakeSounds.Play(CinderwakeSounds.Burn, gameObject);
-            CinderwakeSounds.Play(CinderwakeSounds.HeatFull, gameObject);
 
             Vector3 core = characterBody.corePosition;
             CinderwakeVFX.Burst(core, 40, 6f, 0.35f, 0.7f, Fx.Cyan, false, -0.4f, 0.6f);

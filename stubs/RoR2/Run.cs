@@ -16,7 +16,6 @@ namespace RoR2
         public int GetItemCount(ItemDef itemDef) => itemDef != null ? GetItemCount(itemDef.itemIndex) : 0;
         public void GiveItem(ItemDef itemDef, int count = 1) { if (itemDef != null) GiveItem(itemDef.itemIndex, count); }
 
-        // A pickup by a player also puts a GenericNotification on screen for 6 s.
         public void GiveItem(ItemIndex index, int count = 1)
         {
             if (index == ItemIndex.None || count == 0) return;
@@ -26,12 +25,6 @@ namespace RoR2
             var master = GetComponent<CharacterMaster>();
             var body = master != null ? master.GetBody() : null;
             if (body != null) body.OnInventoryChanged();
-            if (count > 0 && GetComponent<PlayerCharacterMasterController>() != null)
-            {
-                var note = new GameObject("GenericNotification");
-                note.AddComponent<GenericNotification>();
-                Destroy(note, 6f);
-            }
         }
     }
 
