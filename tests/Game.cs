@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace Tests
 {
@@ -17,8 +19,14 @@ namespace Tests
         public string Config => Path.Combine(Root, "BepInEx", "config", "com.cinderwake.survivor.cfg");
         public string Log => File.ReadAllText(Path.Combine(Root, "BepInEx", "LogOutput.log"));
 
-        public Game()
+        // A settings file, when given, is written before the first start, as a player would edit it.
+        public Game(string settings = null)
         {
+            if (settings != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Config));
+                File.WriteAllText(Config, settings);
+            }
             foreach (var f in Directory.GetFiles(Path.Combine(ExampleDir, "BepInEx", "plugins"), "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(Plugins, Path.GetRelativePath(Path.Combine(ExampleDir, "BepInEx", "plugins"), f));
@@ -26,6 +34,13 @@ namespace Tests
                 File.Copy(f, to);
             }
         }
+
+        // Every value of the pattern's first group, in order.
+        public static float[] All(string text, string pattern) => Regex.Matches(text, pattern)
+            .Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+
+        // N times: wait, then status.
+        public static string Every(string wait, int n) => string.Concat(Enumerable.Repeat("wait " + wait + "\nstatus\n", n));
 
         // Runs the example with the given commands (one per line) and returns what it printed.
         public string Play(string script, params string[] options)

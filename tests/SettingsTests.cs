@@ -8,10 +8,6 @@ namespace Tests
 {
     public class SettingsTests
     {
-        // Every value of the pattern's first group, in order.
-        static float[] All(string text, string pattern) => Regex.Matches(text, pattern)
-            .Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
-
         static void Near(float expected, float actual, float tolerance = 1f) => Assert.InRange(actual, expected - tolerance, expected + tolerance);
 
         const string Lemurian = @"enemy LemurianBody\(Clone\) hp ([\d.]+)";
@@ -20,9 +16,7 @@ namespace Tests
 
         static Game WithSettings(string config, bool soundList = false)
         {
-            var game = new Game();
-            Directory.CreateDirectory(Path.GetDirectoryName(game.Config));
-            File.WriteAllText(game.Config, config);
+            var game = new Game(config);
             Directory.CreateDirectory(Banks(game));
             var names = "Play_swing Play_loader_m1_swing Play_bandit2_m2_slash Play_crack Stop_bandit_impact Play_bandit_impact_long Play_BANDIT_impact2";
             if (soundList)
@@ -51,10 +45,10 @@ namespace Tests
             Assert.Matches(@"hp [\d.]+/200\.0", output);
             Assert.Contains("per level: +60 hp +4 damage", output);
             Assert.Contains("speed 8.50", output);
-            Near(20f, All(output, Lemurian)[0]);
+            Near(20f, Game.All(output, Lemurian)[0]);
             Assert.Contains("gui texture (777,777,366,18)", output);
-            Near(41f, All(output, @"heat ([\d.]+)")[1], 3f);
-            Near(8f, All(output, @"CometDive stock 0/1 cooldown ([\d.]+)")[0], 0.1f);
+            Near(41f, Game.All(output, @"heat ([\d.]+)")[1], 3f);
+            Near(8f, Game.All(output, @"CometDive stock 0/1 cooldown ([\d.]+)")[0], 0.1f);
             Assert.Contains("BaseMoveSpeed = 8.5", File.ReadAllText(game.Config));
         }
 
@@ -69,8 +63,8 @@ namespace Tests
             Assert.Equal(7, Regex.Matches(output, @"\] \w+: checkbox").Count);
             Assert.Equal(34, Regex.Matches(output, @"\] \w+: slider").Count);
             Assert.Equal(16, Regex.Matches(output, @"\] \w+: text").Count);
-            Near(44f, All(output, Lemurian)[0], 2f);
-            Near(21f, All(output, @"heat ([\d.]+)")[0], 2f);
+            Near(44f, Game.All(output, Lemurian)[0], 2f);
+            Near(21f, Game.All(output, @"heat ([\d.]+)")[0], 2f);
             Assert.Contains("GainMove = 20", File.ReadAllText(game.Config));
 
             output = game.Play("options\n");
@@ -99,7 +93,7 @@ namespace Tests
             Assert.Contains("Ancient Scepter upgrades registered.", game.Log);
             Assert.Contains("machine Body: CollapsarRun", output.Split("> wait 0.5")[0]);
             Assert.Contains("machine Body: GenericCharacterMain", output.Split("> wait 0.5")[1]);
-            var hp = All(output, Lemurian);
+            var hp = Game.All(output, Lemurian);
             Near(50f, hp[0], 2f); // 24 contact (2 x 1 x 12) and its burn
             Near(44f, hp[3], 2f); // 36 explosion (1.5 x 2 x 12) at about 15 m
 

@@ -17,14 +17,9 @@ namespace Tests
         static string[] Play(string picks, string script) =>
             new Game().Play("select Cinderwake\n" + picks + "run rainstorm\n" + script).Split("== t=");
 
-        static float[] All(string s, string re) =>
-            Regex.Matches(s, re).Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
-
-        static float N(string s, string re) => All(s, re).Last();
+        static float N(string s, string re) => Game.All(s, re).Last();
 
         static int Count(string s, string what) => Regex.Matches(s, what).Count;
-
-        static string Every(string wait, int n) => string.Concat(Enumerable.Repeat("wait " + wait + "\nstatus\n", n));
 
         // The newest enemy's hp drops over 5.
         static float[] Drops(string[] s)
@@ -98,12 +93,12 @@ namespace Tests
         [Fact]
         public void FlameWake()
         {
-            var s = Play("", L + "0 8\npress utility\nwait 0.25\n" + Every("0.0166", 5)
+            var s = Play("", L + "0 8\npress utility\nwait 0.25\n" + Game.Every("0.0166", 5)
                 + "wait 1\n" + L + "0 8\nwait 0.5\nstatus\nwait 0.5\nstatus\nwait 2.5\n" + L + "0 8\nwait 1\nstatus\n"
                 + "aim 0 1 0\npress utility\nwait 0.3\nstatus\n");
             Contains("bdHiddenInvincibility", s[1]);
             Equal(36f, Drops(s.Take(6).ToArray())[0]);
-            InRange(All(string.Concat(s.Take(6)), Heat).Max(), 6f, 6.5f);
+            InRange(Game.All(string.Concat(s.Take(6)), Heat).Max(), 6f, 6.5f);
             Contains("speed 11.05", s[6]);
             Equal(15.5f, N(s[6], Z), 1.5f);
             Matches(@"Wake stock 1/2 cooldown 2\.1", s[6]);
@@ -124,7 +119,7 @@ namespace Tests
             Equal(N(s[1], Z), N(s[3], Z), 0.1f);
             Equal(10f, N(s[3], Me) - N(s[2], Me), 0.3f);
             InRange(N(s[3], Heat), 9f, 10.5f);
-            Equal(new[] { 48.0, 48.0 }, All(s[3], Hp).Select(h => Math.Round(80 - h)));
+            Equal(new[] { 48.0, 48.0 }, Game.All(s[3], Hp).Select(h => Math.Round(80 - h)));
             Equal(2, Count(s[3], "bdOnFire"));
             Matches(@"Anchor stock 0/1 cooldown 6\.9", s[3]);
         }
@@ -135,7 +130,7 @@ namespace Tests
         {
             foreach (var (warm, blast) in new[] { ("", 60f), ("hold sprint\nmove 1 0\nwait 6\nmove -1 0\nwait 6\nmove 0 0\nrelease sprint\n", 150f) })
             {
-                var s = Play("", warm + "spawn BrotherMaster 0 80\npress special\n" + Every("0.1", 42));
+                var s = Play("", warm + "spawn BrotherMaster 0 80\npress special\n" + Game.Every("0.1", 42));
                 InRange(N(s[1], Heat), 0f, 1f);
                 Contains("bdHiddenInvincibility", s[39]);
                 Contains("model hidden: True", s[39]);

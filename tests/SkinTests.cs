@@ -8,14 +8,6 @@ namespace Tests
 {
     public class SkinTests
     {
-        // A settings file written before the first start, as a player would edit it.
-        static Game With(string settings)
-        {
-            var game = new Game();
-            Directory.CreateDirectory(Path.GetDirectoryName(game.Config));
-            File.WriteAllText(game.Config, settings);
-            return game;
-        }
 
         // The line of the object NAME in a `model` print.
         static string Line(string model, string name) =>
@@ -34,7 +26,7 @@ namespace Tests
         public void PickedSkinIsAppliedOnSpawn()
         {
             var spawn = "run rainstorm\nwait 0.1\nmodel\nend lose\n";
-            var output = With("[Skins]\nUnlockAllSkins = true\n").Play("select Cinderwake\nskin 1\n" + spawn + "skin 4\n" + spawn + "skin 5\n" + spawn);
+            var output = new Game("[Skins]\nUnlockAllSkins = true\n").Play("select Cinderwake\nskin 1\n" + spawn + "skin 4\n" + spawn + "skin 5\n" + spawn);
             Assert.Contains("skin 4 Consumed (icon) picked", output);
             var models = output.Split("> model");
             string keeper = models[1], consumed = models[2], heart = models[3];
@@ -107,7 +99,7 @@ namespace Tests
         public void NeverStopMovingNeedsFiveRefreshesWithinTwelveSeconds()
         {
             string hit = "spawn LemurianMaster 0 3\npress secondary\nwait 1.2\n", again = "press secondary\nwait 1.2\n";
-            var output = With("[Balance]\nCometDiveCooldown = 1\n").Play("select Cinderwake\nrun rainstorm\naim 0 -1 0\n" + hit + again + hit + again
+            var output = new Game("[Balance]\nCometDiveCooldown = 1\n").Play("select Cinderwake\nrun rainstorm\naim 0 -1 0\n" + hit + again + hit + again
                 + "wait 9\n" + hit + "skin 2\nrun rainstorm\naim 0 -1 0\n" + hit + again + hit + again + hit + "skin 2\nend lose\n");
             Assert.Equal(new[] { "refused", "picked" }, Picks(output, 2));
             Assert.Equal(new[] { "CinderwakeWayfarer" }, Granted(output));

@@ -9,23 +9,16 @@ namespace Tests
     public class WorldTests
     {
         // One status every 0.1 s: block i of the output is the status at 0.1 * i s after the first one.
-        static string Ticks(int n) => string.Concat(Enumerable.Repeat("wait 0.1\nstatus\n", n));
+        static string Ticks(int n) => Game.Every("0.1", n);
 
         static int[] At(string[] blocks, string pattern) =>
             Enumerable.Range(0, blocks.Length).Where(i => Regex.IsMatch(blocks[i], pattern)).ToArray();
 
-        static Game With(string settings)
-        {
-            var game = new Game();
-            Directory.CreateDirectory(Path.GetDirectoryName(game.Config));
-            File.WriteAllText(game.Config, settings);
-            return game;
-        }
 
         [Fact]
         public void MithrixSpeaksToCinderwakeAndStartsOverEachStage()
         {
-            var output = With("[Balance]\nFlickerStrikesDamage = 500\n").Play("select Cinderwake\nrun rainstorm\nstatus\n"
+            var output = new Game("[Balance]\nFlickerStrikesDamage = 500\n").Play("select Cinderwake\nrun rainstorm\nstatus\n"
                 + "spawn BrotherMaster 0 300\n" + Ticks(50) + "spawn BrotherMaster 0 300\n" + Ticks(40)
                 + "stage moon2\nspawn BrotherMaster 0 300\n" + Ticks(50)
                 + "spawn BrotherHurtMaster 0 4\nhold primary\n" + Ticks(40) + "spawn BrotherHurtMaster 0 4\n" + Ticks(40)
@@ -95,7 +88,7 @@ namespace Tests
         [Fact]
         public void ModelSettingsScaleRaiseKeepShadersDumpAndSkipAnchors()
         {
-            var game = With("[Model]\nScale = 2\nYOffset = 0.5\nUseHopooShader = false\n[Debug]\nDumpMercHierarchy = true\n[Visuals]\nItemDisplaysOnModel = false\n");
+            var game = new Game("[Model]\nScale = 2\nYOffset = 0.5\nUseHopooShader = false\n[Debug]\nDumpMercHierarchy = true\n[Visuals]\nItemDisplaysOnModel = false\n");
             var output = game.Play("select Cinderwake\nmodel\nrun rainstorm\nmodel\n");
             Assert.Equal(2, Regex.Matches(output, @"\n  mdlCinderwake scale 2\.5 pos \(0\.0, 0\.5, 0\.0\)\n").Count);
             Assert.Matches(@"Body_Emissive [^\n]*matCinderwakeEmissive Standard color", output);
