@@ -38,9 +38,6 @@ namespace AncientScepter
         {
             ItemDef = ScriptableObject.CreateInstance<ItemDef>();
             ItemDef.name = "AncientScepter";
-            ItemDef.nameToken = "ITEM_ANCIENTSCEPTER_NAME";
-            ItemDef.tier = ItemTier.Tier3;
-            Language.Add(ItemDef.nameToken, "Ancient Scepter");
             ItemCatalog.Register(ItemDef);
         }
 

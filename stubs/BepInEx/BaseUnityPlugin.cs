@@ -44,16 +44,16 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
-        public IEnumerable<BepInDependency> Dependencies { get; internal set; }
-        public string Location { get; internal set; }
+        public BepInPlugin Metadata { get; }
+        public IEnumerable<BepInDependency> Dependencies { get; }
+        public string Location { get; }
         public BaseUnityPlugin Instance { get; internal set; }
         internal Type Type;
 
         internal PluginInfo(Type type, string location)
         {
             Type = type;
-            Metadata = type.GetCustomAttribute<BepInPlugin>() ?? new BepInPlugin(type.FullName, type.Name, "0.0.0");
+            Metadata = type.GetCustomAttribute<BepInPlugin>();
             Dependencies = type.GetCustomAttributes<BepInDependency>().ToList();
             Location = location;
         }
@@ -67,11 +67,6 @@ namespace BepInEx
         public static string BepInExRootPath { get; private set; }
         public static string PluginPath { get; private set; }
         public static string ConfigPath { get; private set; }
-
-        static Paths()
-        {
-            SetGameRoot(AppContext.BaseDirectory);
-        }
 
         internal static void SetGameRoot(string gameRoot)
         {
@@ -88,15 +83,14 @@ namespace BepInEx
         public ConfigFile Config { get; }
         protected ManualLogSource Logger { get; }
 
-        // Unity runs Awake inside AddComponent, so everything is set up here: from the info the
-        // Chainloader is loading, or from the type itself when a host adds the plug-in directly.
+        // Unity runs Awake inside AddComponent, so everything is set up here, from the info the
+        // Chainloader is loading.
         protected BaseUnityPlugin()
         {
-            var loading = Chainloader.Loading;
-            Info = loading != null && loading.Type == GetType() ? loading : new PluginInfo(GetType(), GetType().Assembly.Location);
+            Info = Chainloader.Loading;
             Info.Instance = this;
             Logger = BepInEx.Logging.Logger.CreateLogSource(Info.Metadata.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, Info.Metadata.GUID + ".cfg"), false, Info.Metadata);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, Info.Metadata.GUID + ".cfg"), Info.Metadata);
         }
     }
 }

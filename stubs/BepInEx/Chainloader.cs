@@ -97,10 +97,7 @@ namespace BepInEx.Bootstrap
         // Unity's own log (e.g. an exception thrown in a plug-in's Awake) goes to the BepInEx log.
         private static void OnUnityLog(string text, string stack, LogType type)
         {
-            var message = stack.Length > 0 ? text + "\n" + stack : text;
-            if (type == LogType.Log) unityLog.LogInfo(message);
-            else if (type == LogType.Warning) unityLog.LogWarning(message);
-            else unityLog.LogError(message);
+            unityLog.LogError(stack.Length > 0 ? text + "\n" + stack : text);
         }
 
         // A plug-in's references (e.g. R2API for Cinderwake) are found anywhere under the plugins folder.

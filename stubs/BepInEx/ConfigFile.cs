@@ -22,9 +22,7 @@ namespace BepInEx.Configuration
         }
 
         public bool Equals(ConfigDefinition other) => other != null && Section == other.Section && Key == other.Key;
-        public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
         public override int GetHashCode() => (Section + "\n" + Key).GetHashCode();
-        public override string ToString() => Section + "." + Key;
     }
 
     public class ConfigDescription
@@ -33,7 +31,7 @@ namespace BepInEx.Configuration
 
         public ConfigDescription(string description)
         {
-            Description = description ?? "";
+            Description = description;
         }
     }
 
@@ -91,7 +89,7 @@ namespace BepInEx.Configuration
         public ICollection<ConfigDefinition> Keys => new ReadOnlyCollection<ConfigDefinition>(order);
         public ConfigEntryBase this[ConfigDefinition key] => entries[key];
 
-        public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
+        public ConfigFile(string configPath, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
             owner = ownerMetadata;
@@ -109,7 +107,6 @@ namespace BepInEx.Configuration
                 if (eq < 0) continue;
                 orphans[new ConfigDefinition(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
             }
-            if (saveOnInit) Save();
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
@@ -138,11 +135,8 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var sb = new StringBuilder();
-            if (owner != null)
-            {
-                sb.Append($"## Settings file was created by plugin {owner.Name} v{owner.Version}\n");
-                sb.Append($"## Plugin GUID: {owner.GUID}\n\n");
-            }
+            sb.Append($"## Settings file was created by plugin {owner.Name} v{owner.Version}\n");
+            sb.Append($"## Plugin GUID: {owner.GUID}\n\n");
             var sections = order.Select(d => d.Section).Concat(orphans.Keys.Select(d => d.Section)).Distinct()
                 .OrderBy(s => s, StringComparer.Ordinal);
             foreach (var section in sections)
@@ -168,11 +162,9 @@ namespace BepInEx.Configuration
         {
             switch (value)
             {
-                case null: return "";
                 case bool b: return b ? "true" : "false";
                 case string s: return s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
-                case IFormattable f: return f.ToString(null, CultureInfo.InvariantCulture);
-                default: return value.ToString();
+                default: return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
             }
         }
 
@@ -181,7 +173,6 @@ namespace BepInEx.Configuration
             if (type == typeof(string))
                 return Regex.Replace(text, @"\\([\\nrt])", m => m.Groups[1].Value switch { "n" => "\n", "r" => "\r", "t" => "\t", _ => "\\" });
             if (type == typeof(bool)) return bool.Parse(text);
-            if (type.IsEnum) return Enum.Parse(type, text, true);
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }

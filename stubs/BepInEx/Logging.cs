@@ -33,11 +33,9 @@ namespace BepInEx.Logging
             SourceName = sourceName;
         }
 
-        public void LogFatal(object data) => Logger.Write("Fatal", SourceName, data);
         public void LogError(object data) => Logger.Write("Error", SourceName, data);
         public void LogWarning(object data) => Logger.Write("Warning", SourceName, data);
         public void LogMessage(object data) => Logger.Write("Message", SourceName, data);
         public void LogInfo(object data) => Logger.Write("Info", SourceName, data);
-        public void LogDebug(object data) => Logger.Write("Debug", SourceName, data);
     }
 }

@@ -31,7 +31,7 @@ namespace R2API
     public static class PrefabAPI
     {
         // The clone lives under the engine's inactive prefab holder, like a prefab.
-        public static GameObject InstantiateClone(GameObject g, string name, bool registerNetwork = true)
+        public static GameObject InstantiateClone(GameObject g, string name, bool registerNetwork)
         {
             var clone = UnityEngine.Object.Instantiate(g, Host.PrefabHolder.transform);
             clone.name = name;
@@ -65,20 +65,12 @@ namespace R2API
 
 namespace R2API.Utils
 {
-    public enum CompatibilityLevel { NoNeedForSync, EveryoneMustHaveMod }
-    public enum VersionStrictness { DifferentModVersionsAreOk, EveryoneNeedSameModVersion }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
+    public enum VersionStrictness { DifferentModVersionsAreOk }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibility : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel { get; }
-        public VersionStrictness VersionStrictness { get; }
-
-        public NetworkCompatibility(CompatibilityLevel compatibility = CompatibilityLevel.EveryoneMustHaveMod,
-            VersionStrictness versionStrictness = VersionStrictness.DifferentModVersionsAreOk)
-        {
-            CompatibilityLevel = compatibility;
-            VersionStrictness = versionStrictness;
-        }
+        public NetworkCompatibility(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { }
     }
 }

@@ -26,7 +26,6 @@ namespace RiskOfOptions
 
     public class ModPage
     {
-        public string name;
         public Sprite icon;
         public string description;
         public readonly List<BaseOption> options = new List<BaseOption>();
@@ -35,7 +34,7 @@ namespace RiskOfOptions
     public static class ModSettingsManager
     {
         // Keyed by the GUID of the calling mod: the latest created plug-in of the calling assembly
-        // (the one whose Awake runs), or the assembly name if it holds no loaded plug-in.
+        // (the one whose Awake runs).
         public static readonly Dictionary<string, ModPage> Pages = new Dictionary<string, ModPage>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,9 +49,9 @@ namespace RiskOfOptions
         private static ModPage PageOf(Assembly caller)
         {
             var info = Chainloader.PluginInfos.Values.LastOrDefault(p => p.Instance != null && p.Instance.GetType().Assembly == caller);
-            var guid = info?.Metadata.GUID ?? caller.GetName().Name;
+            var guid = info.Metadata.GUID;
             if (!Pages.TryGetValue(guid, out var page))
-                Pages[guid] = page = new ModPage { name = info?.Metadata.Name ?? guid };
+                Pages[guid] = page = new ModPage();
             return page;
         }
     }
@@ -62,8 +61,8 @@ namespace RiskOfOptions.OptionConfigs
 {
     public class SliderConfig
     {
-        public float min = 0f;
-        public float max = 100f;
+        public float min;
+        public float max;
     }
 }
 

@@ -11,18 +11,13 @@ namespace RoR2
     [AttributeUsage(AttributeTargets.Class)]
     public class RegisterAchievementAttribute : Attribute
     {
-        public readonly string identifier, unlockableRewardIdentifier, prerequisiteAchievementIdentifier;
-        public readonly uint lunarCoinReward;
-        public readonly Type serverTrackerType;
+        public readonly string identifier, unlockableRewardIdentifier;
 
         public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier, string prerequisiteAchievementIdentifier,
-            uint lunarCoinReward = 5u, Type serverTrackerType = null)
+            uint lunarCoinReward)
         {
             this.identifier = identifier;
             this.unlockableRewardIdentifier = unlockableRewardIdentifier;
-            this.prerequisiteAchievementIdentifier = prerequisiteAchievementIdentifier;
-            this.lunarCoinReward = lunarCoinReward;
-            this.serverTrackerType = serverTrackerType;
         }
     }
 
@@ -36,7 +31,6 @@ namespace RoR2
         private static LocalUser user;
         private static readonly List<BaseAchievement> installed = new List<BaseAchievement>();
 
-        public static IReadOnlyList<BaseAchievement> installedAchievements => installed;
         public static LocalUser GetFirstLocalUser() => user;
 
         // Creates the user with a fresh profile and installs every class that carries

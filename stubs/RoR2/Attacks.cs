@@ -17,9 +17,7 @@ namespace RoR2
     // Sits on a SphereCollider on the entityPrecise layer under the body's model.
     public class HurtBox : MonoBehaviour
     {
-        public bool isBullseye = true;
         public HealthComponent healthComponent => GetComponentInParent<HealthComponent>();
-        public Collider collider => GetComponent<Collider>();
 
         // World centre and radius of the body's hurt box (a 1 m sphere at the core without one).
         internal static void Sphere(CharacterBody body, out Vector3 center, out float radius)
@@ -45,22 +43,19 @@ namespace RoR2
     // stops the ray; with entityPrecise in stopperMask only the first body is hit.
     public class BulletAttack
     {
-        public enum FalloffModel { None, DefaultBullet, Buckshot }
+        public enum FalloffModel { None, DefaultBullet }
 
         public GameObject owner, weapon, hitEffectPrefab;
-        public Vector3 origin, aimVector = Vector3.forward;
-        public float minSpread, maxSpread, maxDistance = 200f, radius, damage = 1f, force, procCoefficient = 1f;
-        public uint bulletCount = 1;
+        public Vector3 origin, aimVector;
+        public float minSpread, maxSpread, maxDistance, radius, damage, force, procCoefficient;
+        public uint bulletCount;
         public bool isCrit, smartCollision;
         public DamageType damageType;
         public LayerMask stopperMask = (int)LayerIndex.world.mask | (int)LayerIndex.entityPrecise.mask;
-        public FalloffModel falloffModel = FalloffModel.DefaultBullet;
-        public ProcChainMask procChainMask;
-        public int hitCount;   // stand-in: bodies hit by the last Fire
+        public FalloffModel falloffModel;
 
         public void Fire()
         {
-            hitCount = 0;
             var ownerBody = owner != null ? owner.GetComponent<CharacterBody>() : null;
             var team = TeamComponent.GetTeam(ownerBody);
             bool stopAtBody = ((int)stopperMask & (int)LayerIndex.entityPrecise.mask) != 0;
@@ -84,14 +79,11 @@ namespace RoR2
                 if (stopAtBody && hits.Count > 1) hits.RemoveRange(1, hits.Count - 1);
                 foreach (var hit in hits)
                 {
-                    var point = origin + dir * hit.Key;
                     hit.Value.healthComponent.TakeDamage(new DamageInfo
                     {
-                        attacker = owner, inflictor = weapon, damage = damage * Falloff(hit.Key), crit = isCrit, position = point,
-                        force = dir * force, procCoefficient = procCoefficient, damageType = damageType, procChainMask = procChainMask,
+                        attacker = owner, damage = damage * Falloff(hit.Key), crit = isCrit, damageType = damageType,
                     });
-                    hitCount++;
-                    if (hitEffectPrefab != null) EffectManager.SpawnEffect(hitEffectPrefab, new EffectData { origin = point }, true);
+                    if (hitEffectPrefab != null) EffectManager.SpawnEffect(hitEffectPrefab, new EffectData(), true);
                 }
             }
         }
@@ -99,7 +91,7 @@ namespace RoR2
         private float Falloff(float distance)
         {
             if (falloffModel == FalloffModel.None || distance <= 25f) return 1f;
-            return Mathf.Lerp(1f, falloffModel == FalloffModel.Buckshot ? 0.25f : 0.5f, (distance - 25f) / 35f);
+            return Mathf.Lerp(1f, 0.5f, (distance - 25f) / 35f);
         }
 
         private Vector3 Spread(Vector3 dir)
@@ -114,18 +106,17 @@ namespace RoR2
     // Hits bodies of other teams whose hurt box touches the sphere (position, radius).
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None }
         public struct Result { public int hitCount; }
 
         public GameObject attacker, inflictor;
-        public TeamIndex teamIndex = TeamIndex.None;
+        public TeamIndex teamIndex;
         public Vector3 position, bonusForce;
-        public float baseDamage, baseForce, radius = 1f, procCoefficient = 1f;
-        public FalloffModel falloffModel = FalloffModel.Linear;
+        public float baseDamage, baseForce, radius, procCoefficient;
+        public FalloffModel falloffModel;
         public bool crit;
         public DamageType damageType;
         public AttackerFiltering attackerFiltering;
-        public ProcChainMask procChainMask;
 
         public Result Fire()
         {
@@ -133,19 +124,13 @@ namespace RoR2
             var attackerBody = attacker != null ? attacker.GetComponent<CharacterBody>() : null;
             foreach (var body in CharacterBody.instancesList.ToArray())
             {
-                bool self = body == attackerBody;
-                if (self ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : !HurtBox.IsTarget(body, null, teamIndex)) continue;
-                if (self && !body.healthComponent.alive) continue;
+                if (!HurtBox.IsTarget(body, attackerBody, teamIndex)) continue;
                 HurtBox.Sphere(body, out var c, out var r);
                 float distance = Mathf.Max(0f, Vector3.Distance(c, position) - r);
                 if (distance > radius) continue;
-                float scale = falloffModel == FalloffModel.Linear ? Mathf.Lerp(1f, 0.25f, distance / radius)
-                    : falloffModel == FalloffModel.SweetSpot ? (distance <= radius * 0.25f ? 1f : 0.25f) : 1f;
                 body.healthComponent.TakeDamage(new DamageInfo
                 {
-                    attacker = attacker, inflictor = inflictor, damage = baseDamage * scale, crit = crit, position = c,
-                    force = (c - position).normalized * baseForce + bonusForce, procCoefficient = procCoefficient,
-                    damageType = damageType, procChainMask = procChainMask,
+                    attacker = attacker, damage = baseDamage, crit = crit, damageType = damageType,
                 });
                 result.hitCount++;
             }
@@ -163,14 +148,13 @@ namespace RoR2
             return 0u;
         }
 
-        public static bool CheckRoll(float percentChance, float luck = 0f, CharacterMaster effectOriginMaster = null) => percentChance > 0f && Random.Range(0f, 100f) < percentChance;
+        public static bool CheckRoll(float percentChance) => percentChance > 0f && Random.Range(0f, 100f) < percentChance;
     }
 
     public class EffectData
     {
         public Vector3 origin;
-        public Quaternion rotation = Quaternion.identity;
-        public float scale = 1f;
+        public float scale;
     }
 
     public static class EffectManager
@@ -199,7 +183,7 @@ namespace RoR2
 
             public override string ConstructChatString()
             {
-                var args = new object[paramTokens != null ? paramTokens.Length : 0];
+                var args = new object[paramTokens.Length];
                 for (int i = 0; i < args.Length; i++) args[i] = Language.GetString(paramTokens[i]);
                 return Language.GetStringFormatted(baseToken, args);
             }

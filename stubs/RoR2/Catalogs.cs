@@ -11,13 +11,12 @@ namespace RoR2
     public enum BuffIndex { None = -1 }
     public enum ItemIndex { None = -1 }
     public enum SkillSlot { None = -1, Primary, Secondary, Utility, Special }
-    public enum TeamIndex { None = -1, Neutral, Player, Monster, Lunar, Void }
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier }
-    public enum DifficultyIndex { Invalid = -1, Easy, Normal, Hard, Eclipse1, Eclipse2, Eclipse3, Eclipse4, Eclipse5, Eclipse6, Eclipse7, Eclipse8 }
+    public enum TeamIndex { None = -1, Player, Monster }
+    public enum DifficultyIndex { Easy, Normal, Hard, Eclipse1, Eclipse2, Eclipse3, Eclipse4, Eclipse5, Eclipse6, Eclipse7, Eclipse8 }
 
     public class BuffDef : ScriptableObject
     {
-        public Color buffColor = Color.white;
+        public Color buffColor;
         public bool canStack, isDebuff;
         public Sprite iconSprite;
         public BuffIndex buffIndex = BuffIndex.None;
@@ -25,8 +24,6 @@ namespace RoR2
 
     public class ItemDef : ScriptableObject
     {
-        public string nameToken;
-        public ItemTier tier = ItemTier.NoTier;
         public ItemIndex itemIndex = ItemIndex.None;
     }
 
@@ -46,15 +43,13 @@ namespace RoR2
 
     public class GameEndingDef : ScriptableObject
     {
-        public string cachedName, endingTextToken;
         public bool isWin;
     }
 
     public class DifficultyDef
     {
-        public string nameToken;
         public float scalingValue;
-        public DifficultyDef(string nameToken, float scalingValue) { this.nameToken = nameToken; this.scalingValue = scalingValue; }
+        public DifficultyDef(float scalingValue) { this.scalingValue = scalingValue; }
     }
 
     public static class RoR2Content
@@ -168,24 +163,9 @@ namespace RoR2
 
     public static class SkillCatalog
     {
-        private static readonly List<SkillDef> skills = new List<SkillDef>();
-        private static readonly List<SkillFamily> families = new List<SkillFamily>();
+        public static void Register(SkillDef skillDef) => GameContent.Init();
 
-        public static void Register(SkillDef skillDef)
-        {
-            GameContent.Init();
-            if (skills.Contains(skillDef)) return;
-            skillDef.skillIndex = skills.Count;
-            skills.Add(skillDef);
-        }
-
-        public static void RegisterFamily(SkillFamily skillFamily)
-        {
-            GameContent.Init();
-            if (families.Contains(skillFamily)) return;
-            skillFamily.catalogIndex = families.Count;
-            families.Add(skillFamily);
-        }
+        public static void RegisterFamily(SkillFamily skillFamily) => GameContent.Init();
     }
 
     public static class BuffCatalog
@@ -208,8 +188,6 @@ namespace RoR2
     public static class ItemCatalog
     {
         private static readonly List<ItemDef> items = new List<ItemDef>();
-
-        public static IReadOnlyList<ItemDef> allItemDefs { get { GameContent.Init(); return items; } }
 
         public static void Register(ItemDef itemDef)
         {
@@ -258,28 +236,12 @@ namespace RoR2
         // Index 11 is the stand-in's "Typhoon" (a modded difficulty in the game).
         private static readonly DifficultyDef[] defs =
         {
-            new DifficultyDef("DIFFICULTY_EASY_NAME", 1f), new DifficultyDef("DIFFICULTY_NORMAL_NAME", 2f), new DifficultyDef("DIFFICULTY_HARD_NAME", 3f),
-            new DifficultyDef("DIFFICULTY_ECLIPSE1_NAME", 3f), new DifficultyDef("DIFFICULTY_ECLIPSE2_NAME", 3f), new DifficultyDef("DIFFICULTY_ECLIPSE3_NAME", 3f),
-            new DifficultyDef("DIFFICULTY_ECLIPSE4_NAME", 3f), new DifficultyDef("DIFFICULTY_ECLIPSE5_NAME", 3f), new DifficultyDef("DIFFICULTY_ECLIPSE6_NAME", 3f),
-            new DifficultyDef("DIFFICULTY_ECLIPSE7_NAME", 3f), new DifficultyDef("DIFFICULTY_ECLIPSE8_NAME", 3f), new DifficultyDef("DIFFICULTY_TYPHOON_NAME", 4f),
+            new DifficultyDef(1f), new DifficultyDef(2f), new DifficultyDef(3f),
+            new DifficultyDef(3f), new DifficultyDef(3f), new DifficultyDef(3f),
+            new DifficultyDef(3f), new DifficultyDef(3f), new DifficultyDef(3f),
+            new DifficultyDef(3f), new DifficultyDef(3f), new DifficultyDef(4f),
         };
 
-        public const DifficultyIndex Typhoon = (DifficultyIndex)11;
-        public static int difficultyCount => defs.Length;
-
         public static DifficultyDef GetDifficultyDef(DifficultyIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
-
-        // Stand-in: finds a difficulty by its enum name ("Hard", "Eclipse3") or its shown name ("Monsoon", "Typhoon").
-        public static DifficultyIndex FindDifficultyIndex(string name)
-        {
-            for (int i = 0; i < defs.Length; i++)
-            {
-                var index = (DifficultyIndex)i;
-                if (string.Equals(index.ToString(), name, StringComparison.OrdinalIgnoreCase) ||
-                    string.Equals(Language.GetString(defs[i].nameToken), name, StringComparison.OrdinalIgnoreCase))
-                    return index;
-            }
-            return DifficultyIndex.Invalid;
-        }
     }
 }

@@ -7,42 +7,31 @@ using UnityEngine;
 namespace RoR2
 {
     [Flags]
-    public enum DamageType { Generic = 0, NonLethal = 1, BypassArmor = 2, IgniteOnHit = 4, DoT = 8, Stun1s = 16, AOE = 32, BypassOneShotProtection = 64, Silent = 128 }
+    public enum DamageType { Generic = 0, IgniteOnHit = 4 }
 
-    public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
+    public enum AttackerFiltering { NeverHitSelf }
 
-    public struct ProcChainMask { public uint mask; }
+    public struct ProcChainMask { }
 
     public class DamageInfo
     {
-        public float damage, procCoefficient = 1f;
-        public bool crit, rejected;
+        public float damage, procCoefficient;
+        public bool crit;
         public GameObject attacker, inflictor;
-        public Vector3 position, force;
+        public Vector3 position;
         public DamageType damageType;
-        public ProcChainMask procChainMask;
     }
 
     public class DamageReport
     {
-        public DamageInfo damageInfo;
-        public HealthComponent victim;
         public CharacterBody victimBody, attackerBody;
         public GameObject attacker;
-        public BodyIndex victimBodyIndex = BodyIndex.None, attackerBodyIndex = BodyIndex.None;
-        public float damageDealt, combinedHealthBeforeDamage;
 
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim)
         {
-            this.damageInfo = damageInfo;
-            this.victim = victim;
-            this.damageDealt = damageDealt;
-            this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
             attacker = damageInfo.attacker;
-            victimBody = victim != null ? victim.body : null;
+            victimBody = victim.body;
             attackerBody = attacker != null ? attacker.GetComponent<CharacterBody>() : null;
-            if (victimBody != null) victimBodyIndex = victimBody.bodyIndex;
-            if (attackerBody != null) attackerBodyIndex = attackerBody.bodyIndex;
         }
     }
 
@@ -69,23 +58,22 @@ namespace RoR2
     public class CharacterBody : MonoBehaviour
     {
         [Flags]
-        public enum BodyFlags { None = 0, IgnoreFallDamage = 1, Mechanical = 2 }
+        public enum BodyFlags { IgnoreFallDamage = 1 }
 
         public static readonly List<CharacterBody> instancesList = new List<CharacterBody>();
         public static event Action<CharacterBody> onBodyStartGlobal;
         public static event Action<CharacterBody> onBodyInventoryChangedGlobal;
 
         public string baseNameToken, subtitleNameToken;
-        public Color bodyColor = Color.white;
+        public Color bodyColor;
         public Texture portraitIcon;
         public BodyFlags bodyFlags;
-        public float baseMaxHealth = 100f, levelMaxHealth = 30f, baseRegen = 1f, levelRegen = 0.2f;
-        public float baseMoveSpeed = 7f, levelMoveSpeed, baseAcceleration = 80f, baseJumpPower = 16f;
-        public float baseDamage = 12f, levelDamage = 2.4f, baseAttackSpeed = 1f, levelAttackSpeed;
-        public float baseCrit = 1f, levelCrit, baseArmor, levelArmor;
+        public float baseMaxHealth = 100f, levelMaxHealth, baseRegen = 1f;
+        public float baseMoveSpeed = 7f, baseAcceleration = 80f, baseJumpPower = 16f;
+        public float baseDamage = 12f, levelDamage, baseAttackSpeed = 1f;
+        public float baseCrit = 1f, baseArmor;
         public float sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
-        public float level = 1f;
         public uint skinIndex;
         public BodyIndex bodyIndex = BodyIndex.None;
         public CharacterMaster master;
@@ -167,24 +155,23 @@ namespace RoR2
             RecalculateStats();
         }
 
-        // Stats from the base values and level; items: Syringe +15% attack speed, Hoof +14% move speed per stack.
+        // Stats from the base values; items: Syringe +15% attack speed, Hoof +14% move speed per stack.
         public void RecalculateStats()
         {
-            float lv = Mathf.Max(0f, level - 1f);
             var inv = inventory;
             int syringes = inv != null ? inv.GetItemCount(RoR2Content.Items.Syringe) : 0;
             int hooves = inv != null ? inv.GetItemCount(RoR2Content.Items.Hoof) : 0;
             float oldMax = maxHealth;
-            maxHealth = baseMaxHealth + levelMaxHealth * lv;
-            regen = baseRegen + levelRegen * lv;
-            damage = baseDamage + levelDamage * lv;
-            armor = baseArmor + levelArmor * lv;
-            crit = baseCrit + levelCrit * lv;
-            attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv) * (1f + 0.15f * syringes);
+            maxHealth = baseMaxHealth;
+            regen = baseRegen;
+            damage = baseDamage;
+            armor = baseArmor;
+            crit = baseCrit;
+            attackSpeed = baseAttackSpeed * (1f + 0.15f * syringes);
             float speedBonus = 1f + 0.14f * hooves
                 + (HasBuff(RoR2Content.Buffs.WhipBoost) ? 0.3f : 0f)
                 + (HasBuff(RoR2Content.Buffs.CloakSpeed) ? 0.4f : 0f);
-            moveSpeed = (baseMoveSpeed + levelMoveSpeed * lv) * speedBonus * (sprinting ? sprintingSpeedMultiplier : 1f);
+            moveSpeed = baseMoveSpeed * speedBonus * (sprinting ? sprintingSpeedMultiplier : 1f);
             acceleration = baseAcceleration * speedBonus;
             jumpPower = baseJumpPower;
             maxJumpCount = baseJumpCount;
@@ -201,7 +188,6 @@ namespace RoR2
 
         public int GetBuffCount(BuffIndex index) => buffs != null && buffs.TryGetValue(index, out var n) ? n : 0;
         public int GetBuffCount(BuffDef buffDef) => buffDef != null ? GetBuffCount(buffDef.buffIndex) : 0;
-        public bool HasBuff(BuffIndex index) => GetBuffCount(index) > 0;
         public bool HasBuff(BuffDef buffDef) => GetBuffCount(buffDef) > 0;
 
         public void SetBuffCount(BuffIndex index, int count)
@@ -231,8 +217,6 @@ namespace RoR2
             AddBuff(buffDef);
         }
 
-        public void AddTimedBuff(BuffIndex index, float duration) => AddTimedBuff(BuffCatalog.GetBuffDef(index), duration);
-
         public void AddSpreadBloom(float value)
         {
             spreadBloom = Mathf.Clamp01(spreadBloom + value);
@@ -243,7 +227,6 @@ namespace RoR2
     public class HealthComponent : MonoBehaviour
     {
         public float health;
-        public bool godMode;
         private bool dead;
         private float burnPerSecond, burnTick;
         private GameObject burnAttacker;
@@ -251,29 +234,26 @@ namespace RoR2
         public CharacterBody body => GetComponent<CharacterBody>();
         public float fullHealth => body != null ? body.maxHealth : 100f;
         public bool alive => !dead;
-        public float combinedHealthFraction => fullHealth > 0f ? health / fullHealth : 0f;
 
         // Crits double; armor a reduces by 100 / (100 + a); HiddenInvincibility rejects the hit;
         // IgniteOnHit sets the victim on fire for 4 s, burning half the hit's damage over that time.
         public void TakeDamage(DamageInfo damageInfo)
         {
-            if (dead || damageInfo == null || damageInfo.rejected) return;
+            if (dead || damageInfo == null) return;
             var b = body;
-            if (godMode || (b != null && b.HasBuff(RoR2Content.Buffs.HiddenInvincibility))) { damageInfo.rejected = true; return; }
+            if (b != null && b.HasBuff(RoR2Content.Buffs.HiddenInvincibility)) return;
             float raw = damageInfo.damage * (damageInfo.crit ? 2f : 1f);
             float dmg = raw;
-            if ((damageInfo.damageType & DamageType.BypassArmor) == 0 && b != null)
+            if (b != null)
                 dmg *= b.armor >= 0f ? 100f / (100f + b.armor) : 2f - 100f / (100f - b.armor);
-            float before = health;
             health -= dmg;
-            if ((damageInfo.damageType & DamageType.NonLethal) != 0 && before >= 1f) health = Mathf.Max(health, 1f);
             if ((damageInfo.damageType & DamageType.IgniteOnHit) != 0 && b != null)
             {
                 b.AddTimedBuff(RoR2Content.Buffs.OnFire, 4f);
                 burnPerSecond = Mathf.Max(burnPerSecond, raw * 0.5f / 4f);
                 burnAttacker = damageInfo.attacker;
             }
-            var report = new DamageReport(damageInfo, this, dmg, before);
+            var report = new DamageReport(damageInfo, this);
             GlobalEventManager.DamageDealt(report);
             if (health <= 0f) Die(report);
         }
@@ -284,13 +264,6 @@ namespace RoR2
             float before = health;
             health = Mathf.Min(fullHealth, health + amount);
             return health - before;
-        }
-
-        public void Suicide(GameObject killerOverride = null)
-        {
-            if (dead) return;
-            health = 0f;
-            Die(new DamageReport(new DamageInfo { attacker = killerOverride, damage = 0f }, this, 0f, 0f));
         }
 
         private void FixedUpdate()
@@ -304,7 +277,7 @@ namespace RoR2
                 if (burnTick >= 0.5f)
                 {
                     burnTick -= 0.5f;
-                    TakeDamage(new DamageInfo { damage = burnPerSecond * 0.5f, attacker = burnAttacker, damageType = DamageType.DoT, procCoefficient = 0f, position = b.corePosition });
+                    TakeDamage(new DamageInfo { damage = burnPerSecond * 0.5f, attacker = burnAttacker });
                 }
             }
             else { burnPerSecond = 0f; burnTick = 0f; }
@@ -321,7 +294,7 @@ namespace RoR2
                 machine.SetState(machine.customName == "Body" ? new GenericCharacterDeath() : (EntityState)new Idle());
             if (b != null) b.isSprinting = false;
             GlobalEventManager.CharacterDied(report);
-            if (b != null && b.master != null) b.master.OnBodyDeath(b);
+            if (b != null && b.master != null) b.master.OnBodyDeath();
             Destroy(gameObject, 3f);
         }
     }

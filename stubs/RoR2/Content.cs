@@ -53,12 +53,12 @@ namespace RoR2
             if (done) return;
             done = true;
             AddTokens();
-            RoR2Content.Buffs.HiddenInvincibility = Buff("bdHiddenInvincibility", false);
-            RoR2Content.Buffs.WhipBoost = Buff("bdWhipBoost", false);
-            RoR2Content.Buffs.CloakSpeed = Buff("bdCloakSpeed", false);
-            RoR2Content.Buffs.OnFire = Buff("bdOnFire", true);
-            RoR2Content.Items.Syringe = Item("Syringe", "ITEM_SYRINGE_NAME", ItemTier.Tier1);
-            RoR2Content.Items.Hoof = Item("Hoof", "ITEM_HOOF_NAME", ItemTier.Tier1);
+            RoR2Content.Buffs.HiddenInvincibility = Buff("bdHiddenInvincibility");
+            RoR2Content.Buffs.WhipBoost = Buff("bdWhipBoost");
+            RoR2Content.Buffs.CloakSpeed = Buff("bdCloakSpeed");
+            RoR2Content.Buffs.OnFire = Buff("bdOnFire");
+            RoR2Content.Items.Syringe = Item("Syringe");
+            RoR2Content.Items.Hoof = Item("Hoof");
             RoR2Content.GameEndings.MainEnding = Ending("MainEnding", true);
             RoR2Content.GameEndings.ObliterationEnding = Ending("ObliterationEnding", false);
             RoR2Content.GameEndings.StandardLoss = Ending("StandardLoss", false);
@@ -72,7 +72,7 @@ namespace RoR2
             assets["RoR2/Base/Merc/OmniImpactVFXSlashMerc.prefab"] = Effect("OmniImpactVFXSlashMerc");
             assets["RoR2/Base/Common/VFX/OmniExplosionVFXQuick.prefab"] = Effect("OmniExplosionVFXQuick");
 
-            var merc = Body("MercBody", "MERC", "Merc", 110f, 12f, 7f, 20f, 2, 1f,
+            var merc = Body("MercBody", "Merc", 110f, 12f, 7f, 20f, 2, 1f,
                 Skill("MercGroundLight", "MERC_PRIMARY", typeof(EntityStates.Merc.Slash), "Weapon", 0f, false, InterruptPriority.Any),
                 Skill("MercUppercut", "MERC_SECONDARY", typeof(EntityStates.Merc.Uppercut), "Body", 3f, true, InterruptPriority.Skill),
                 Skill("MercAssaulter", "MERC_UTILITY", typeof(EntityStates.Merc.Assaulter), "Body", 8f, true, InterruptPriority.PrioritySkill),
@@ -86,19 +86,15 @@ namespace RoR2
             survivor.name = survivor.cachedName = "Merc";
             survivor.bodyPrefab = merc;
             survivor.displayPrefab = display;
-            survivor.displayNameToken = "MERC_BODY_NAME";
-            survivor.descriptionToken = "MERC_DESCRIPTION";
-            survivor.primaryColor = new Color(0.42f, 0.82f, 0.92f);
-            survivor.desiredSortPosition = 7f;
             SurvivorCatalog.Register(survivor);
 
-            var lemurian = Body("LemurianBody", "LEMURIAN", "Lemurian", 80f, 12f, 6f, 0f, 1, 1f,
+            var lemurian = Body("LemurianBody", "Lemurian", 80f, 12f, 6f, 0f, 1, 1f,
                 Skill("LemurianBite", "LEMURIAN_PRIMARY", typeof(EntityStates.LemurianMonster.Bite), "Weapon", 2f, false, InterruptPriority.Any));
             assets["RoR2/Base/Lemurian/LemurianBody.prefab"] = lemurian;
             assets["RoR2/Base/Lemurian/LemurianMaster.prefab"] = Master("LemurianMaster", lemurian);
             foreach (var name in new[] { "Brother", "BrotherHurt" })
             {
-                var brother = Body(name + "Body", name.ToUpperInvariant(), "Brother", 1000f, 16f, 15f, 20f, 1, 1.5f,
+                var brother = Body(name + "Body", "Brother", 1000f, 16f, 15f, 20f, 1, 1.5f,
                     Skill(name + "HammerSwing", "BROTHER_PRIMARY", typeof(EntityStates.BrotherMonster.HammerSwing), "Weapon", 2f, false, InterruptPriority.Any));
                 assets["RoR2/Base/Brother/" + name + "Body.prefab"] = brother;
                 assets["RoR2/Base/Brother/" + name + "Master.prefab"] = Master(name + "Master", brother);
@@ -109,36 +105,24 @@ namespace RoR2
         {
             var tokens = new Dictionary<string, string>
             {
-                { "MERC_BODY_NAME", "Mercenary" }, { "MERC_BODY_SUBTITLE", "The Unbroken" }, { "MERC_DESCRIPTION", "The Mercenary is a skilled warrior." },
-                { "LEMURIAN_BODY_NAME", "Lemurian" }, { "BROTHER_BODY_NAME", "Mithrix" }, { "BROTHER_BODY_SUBTITLE", "King of Nothing" },
-                { "BROTHERHURT_BODY_NAME", "Mithrix" }, { "BROTHERHURT_BODY_SUBTITLE", "King of Nothing" },
                 { "MERC_PRIMARY_NAME", "Laser Sword" }, { "MERC_SECONDARY_NAME", "Whirlwind" }, { "MERC_UTILITY_NAME", "Blinding Assault" },
                 { "MERC_SPECIAL_NAME", "Eviscerate" }, { "LEMURIAN_PRIMARY_NAME", "Bite" }, { "BROTHER_PRIMARY_NAME", "Hammer Swing" },
-                { "KEYWORD_AGILE", "<style=cKeywordName>Agile</style><style=cSub>The skill can be used while sprinting.</style>" },
-                { "KEYWORD_IGNITE", "<style=cKeywordName>Ignite</style><style=cSub>Deal damage over time.</style>" },
-                { "ITEM_SYRINGE_NAME", "Soldier's Syringe" }, { "ITEM_HOOF_NAME", "Paul's Goat Hoof" },
-                { "DIFFICULTY_EASY_NAME", "Drizzle" }, { "DIFFICULTY_NORMAL_NAME", "Rainstorm" }, { "DIFFICULTY_HARD_NAME", "Monsoon" },
-                { "DIFFICULTY_TYPHOON_NAME", "Typhoon" },
             };
-            for (int i = 1; i <= 8; i++) tokens["DIFFICULTY_ECLIPSE" + i + "_NAME"] = "Eclipse (" + i + ")";
             foreach (var kv in tokens) Language.Add(kv.Key, kv.Value);
         }
 
-        private static BuffDef Buff(string name, bool isDebuff)
+        private static BuffDef Buff(string name)
         {
             var b = ScriptableObject.CreateInstance<BuffDef>();
             b.name = name;
-            b.isDebuff = isDebuff;
             BuffCatalog.Register(b);
             return b;
         }
 
-        private static ItemDef Item(string name, string token, ItemTier tier)
+        private static ItemDef Item(string name)
         {
             var d = ScriptableObject.CreateInstance<ItemDef>();
             d.name = name;
-            d.nameToken = token;
-            d.tier = tier;
             ItemCatalog.Register(d);
             return d;
         }
@@ -146,7 +130,7 @@ namespace RoR2
         private static GameEndingDef Ending(string name, bool isWin)
         {
             var e = ScriptableObject.CreateInstance<GameEndingDef>();
-            e.name = e.cachedName = name;
+            e.name = name;
             e.isWin = isWin;
             return e;
         }
@@ -198,13 +182,11 @@ namespace RoR2
         // Root: body, team, health, input, skills (one single-variant family per slot), the Body
         // (GenericCharacterMain) and Weapon (Idle) machines, direction, motor, model locator;
         // model: ModelBase > mdl<prefix>.
-        private static GameObject Body(string name, string token, string prefix, float health, float damage, float speed, float armor,
+        private static GameObject Body(string name, string prefix, float health, float damage, float speed, float armor,
             int jumps, float hurtRadius, params SkillDef[] skills)
         {
             var root = Holder(name);
             var body = root.AddComponent<CharacterBody>();
-            body.baseNameToken = token + "_BODY_NAME";
-            body.subtitleNameToken = token + "_BODY_SUBTITLE";
             body.baseMaxHealth = health;
             body.levelMaxHealth = health * 0.3f;
             body.baseDamage = damage;
@@ -221,10 +203,9 @@ namespace RoR2
             {
                 var family = ScriptableObject.CreateInstance<SkillFamily>();
                 family.name = name + slots[i] + "Family";
-                family.variants = new[] { new SkillFamily.Variant { skillDef = skills[i], viewableNode = new ViewablesCatalog.Node(skills[i].skillNameToken, false) } };
+                family.variants = new[] { new SkillFamily.Variant { skillDef = skills[i] } };
                 SkillCatalog.RegisterFamily(family);
                 var skill = root.AddComponent<GenericSkill>();
-                skill.skillName = slots[i];
                 skill._skillFamily = family;
                 if (i == 0) locator.primary = skill;
                 else if (i == 1) locator.secondary = skill;
@@ -238,7 +219,7 @@ namespace RoR2
             root.AddComponent<CharacterMotor>();
             var modelLocator = root.AddComponent<ModelLocator>();
             var modelBase = Child("ModelBase", root.transform);
-            modelLocator.modelBaseTransform = direction.targetTransform = modelBase;
+            direction.targetTransform = modelBase;
             modelLocator.modelTransform = Model("mdl" + prefix, prefix, modelBase, hurtRadius);
             BodyCatalog.Register(root);
             return root;
@@ -258,8 +239,7 @@ namespace RoR2
             var mdl = Child(mdlName, parent);
             var anim = mdl.gameObject.AddComponent<Animator>();
             foreach (var layer in new[] { "Base Layer", "Body", "Gesture, Additive", "Gesture, Override", "Impact" }) anim.AddLayer(layer);
-            foreach (var p in new[] { "isMoving", "isSprinting", "isGrounded" }) anim.AddParameter(p, AnimatorControllerParameterType.Bool);
-            foreach (var p in new[] { "walkSpeed", "aimPitchCycle", "aimYawCycle" }) anim.AddParameter(p, AnimatorControllerParameterType.Float);
+            foreach (var p in new[] { "isMoving", "isSprinting", "isGrounded", "walkSpeed", "aimPitchCycle", "aimYawCycle" }) anim.AddParameter(p);
             var model = mdl.gameObject.AddComponent<CharacterModel>();
             var childLocator = mdl.gameObject.AddComponent<ChildLocator>();
             var skins = mdl.gameObject.AddComponent<ModelSkinController>();
@@ -322,8 +302,6 @@ namespace UnityEngine.AddressableAssets
     {
         private readonly T result;
         public AsyncOperationHandle(T result) { this.result = result; }
-        public T Result => result;
-        public bool IsDone => true;
         public T WaitForCompletion() => result;
     }
 

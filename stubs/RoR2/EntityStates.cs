@@ -7,30 +7,15 @@ using UnityEngine.Networking;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Death }
 
     public struct SerializableEntityStateType
     {
         private Type type;
-        public string typeName;
 
-        public SerializableEntityStateType(Type stateType) { type = stateType; typeName = stateType?.FullName; }
-        public SerializableEntityStateType(string typeName) { type = null; this.typeName = typeName; }
+        public SerializableEntityStateType(Type stateType) { type = stateType; }
 
-        public Type stateType
-        {
-            get
-            {
-                if (type != null || string.IsNullOrEmpty(typeName)) return type;
-                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    var t = asm.GetType(typeName, false);
-                    if (t != null) return t;
-                }
-                return null;
-            }
-            set { type = value; typeName = value?.FullName; }
-        }
+        public Type stateType => type;
     }
 
     public class EntityState
@@ -47,7 +32,6 @@ namespace EntityStates
         protected InputBankTest inputBank => outer.GetComponent<InputBankTest>();
         protected HealthComponent healthComponent => outer.GetComponent<HealthComponent>();
         protected SkillLocator skillLocator => outer.GetComponent<SkillLocator>();
-        protected ModelLocator modelLocator => outer.GetComponent<ModelLocator>();
         protected TeamComponent teamComponent => outer.GetComponent<TeamComponent>();
 
         public virtual void OnEnter() { }
@@ -59,16 +43,11 @@ namespace EntityStates
         public virtual void OnDeserialize(NetworkReader reader) { }
 
         protected static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
-
-        protected Transform GetModelTransform() { var ml = modelLocator; return ml != null ? ml.modelTransform : null; }
-        protected Animator GetModelAnimator() { var t = GetModelTransform(); return t != null ? t.GetComponent<Animator>() : null; }
     }
 
     public class BaseState : EntityState
     {
         protected float damageStat, attackSpeedStat = 1f, moveSpeedStat, critStat;
-
-        protected bool isGrounded => characterMotor == null || characterMotor.isGrounded;
 
         public override void OnEnter()
         {
@@ -87,7 +66,7 @@ namespace EntityStates
             return bank != null ? bank.GetAimRay() : new Ray(transform.position, transform.forward);
         }
 
-        protected void StartAimMode(float duration = 2f, bool snap = false)
+        protected void StartAimMode(float duration, bool snap)
         {
             var dir = characterDirection;
             if (dir == null) return;
@@ -171,7 +150,7 @@ namespace EntityStates
     // body (reach metres deep) hits the other teams.
     public class MeleeSwing : BaseSkillState
     {
-        protected float coefficient = 1.5f, baseDuration = 0.6f, reach = 3f, hop, lunge;
+        protected float coefficient, baseDuration, reach, hop, lunge;
         protected string sound = "Play_merc_sword_swing";
         private float duration;
         private bool fired;
@@ -199,10 +178,9 @@ namespace EntityStates
                 fired = true;
                 new BlastAttack
                 {
-                    attacker = gameObject, inflictor = gameObject, teamIndex = GetTeam(),
+                    attacker = gameObject, teamIndex = GetTeam(),
                     baseDamage = damageStat * coefficient, position = aim.origin + aim.direction * reach * 0.5f,
-                    radius = reach * 0.5f + 1f, falloffModel = BlastAttack.FalloffModel.None, crit = RollCrit(),
-                    procCoefficient = 1f, attackerFiltering = AttackerFiltering.NeverHitSelf,
+                    radius = reach * 0.5f + 1f, crit = RollCrit(),
                 }.Fire();
             }
             if (fixedAge >= duration) outer.SetNextStateToMain();

@@ -1,5 +1,4 @@
 // Stand-in for Risk of Rain 2 (RoR2): model locator, character model, child locator, skins and skin controller; plain rules, not the game.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -8,11 +7,11 @@ namespace RoR2
 {
     public class ModelLocator : MonoBehaviour
     {
-        public Transform modelTransform, modelBaseTransform;
+        public Transform modelTransform;
     }
 
-    // Each LateUpdate the listed renderers get their default material and shadow mode, and are
-    // hidden while invisibilityCount > 0.
+    // Each LateUpdate the listed renderers get their default material, and are hidden while
+    // invisibilityCount > 0.
     public class CharacterModel : MonoBehaviour
     {
         public struct RendererInfo
@@ -20,7 +19,7 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath;
+            public bool ignoreOverlays;
         }
 
         public CharacterBody body;
@@ -35,7 +34,6 @@ namespace RoR2
                 if (info.renderer == null) continue;
                 info.renderer.enabled = invisibilityCount <= 0;
                 if (info.defaultMaterial != null) info.renderer.sharedMaterial = info.defaultMaterial;
-                info.renderer.shadowCastingMode = info.defaultShadowCastingMode;
             }
         }
     }
@@ -48,25 +46,19 @@ namespace RoR2
             public Transform transform;
         }
 
-        private NameTransformPair[] transformPairs = new NameTransformPair[0];
+        private NameTransformPair[] transformPairs;
 
         internal void SetPairs(NameTransformPair[] pairs) => transformPairs = pairs;
-        public int FindChildIndex(string childName) => Array.FindIndex(transformPairs, p => p.name == childName);
-        public Transform FindChild(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
-        public Transform FindChild(string childName) => FindChild(FindChildIndex(childName));
     }
 
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public int currentSkinIndex = -1;
-        public CharacterModel characterModel => GetComponent<CharacterModel>();
 
         public void ApplySkin(int skinIndex)
         {
             if (skins == null || skinIndex < 0 || skinIndex >= skins.Length || skins[skinIndex] == null) return;
             skins[skinIndex].Apply(gameObject);
-            currentSkinIndex = skinIndex;
         }
     }
 
@@ -80,20 +72,16 @@ namespace RoR2
             public bool shouldActivate;
         }
 
-        public SkinDef[] baseSkins = new SkinDef[0];
+        public SkinDef[] baseSkins;
         public Sprite icon;
         public string nameToken;
         public UnlockableDef unlockableDef;
         public GameObject rootObject;
         public SkinDefParams skinDefParams;
-        public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
+        public CharacterModel.RendererInfo[] rendererInfos;
 
         public void Apply(GameObject modelObject)
         {
-            if (baseSkins != null)
-                foreach (var b in baseSkins)
-                    if (b != null && b != this) b.Apply(modelObject);
             var root = rootObject != null ? rootObject.transform : null;
             var target = modelObject.transform;
             var infos = skinDefParams != null ? skinDefParams.rendererInfos : rendererInfos;
@@ -108,7 +96,6 @@ namespace RoR2
                     mapped[i].renderer = r;
                     if (r == null) continue;
                     r.sharedMaterial = mapped[i].defaultMaterial;
-                    r.shadowCastingMode = mapped[i].defaultShadowCastingMode;
                 }
                 var model = modelObject.GetComponent<CharacterModel>();
                 if (model != null) model.baseRendererInfos = mapped;
@@ -116,8 +103,6 @@ namespace RoR2
             var activations = new List<KeyValuePair<GameObject, bool>>();
             if (skinDefParams != null && skinDefParams.gameObjectActivations != null)
                 foreach (var a in skinDefParams.gameObjectActivations) activations.Add(new KeyValuePair<GameObject, bool>(a.gameObject, a.shouldActivate));
-            else if (gameObjectActivations != null)
-                foreach (var a in gameObjectActivations) activations.Add(new KeyValuePair<GameObject, bool>(a.gameObject, a.shouldActivate));
             foreach (var a in activations)
             {
                 var t = a.Key != null ? Remap(root, target, a.Key.transform) : null;
@@ -155,14 +140,14 @@ namespace RoR2
                 new GameObjectActivation { gameObject = a.gameObject, shouldActivate = a.shouldActivate };
         }
 
-        public struct MeshReplacement { public Renderer renderer; public UnityEngine.Object mesh; }
-        public struct ProjectileGhostReplacement { public GameObject projectilePrefab, projectileGhostReplacementPrefab; }
-        public struct MinionSkinReplacement { public GameObject minionBodyPrefab; public SkinDef minionSkin; }
+        public struct MeshReplacement { }
+        public struct ProjectileGhostReplacement { }
+        public struct MinionSkinReplacement { }
 
-        public CharacterModel.RendererInfo[] rendererInfos = new CharacterModel.RendererInfo[0];
-        public GameObjectActivation[] gameObjectActivations = new GameObjectActivation[0];
-        public MeshReplacement[] meshReplacements = new MeshReplacement[0];
-        public ProjectileGhostReplacement[] projectileGhostReplacements = new ProjectileGhostReplacement[0];
-        public MinionSkinReplacement[] minionSkinReplacements = new MinionSkinReplacement[0];
+        public CharacterModel.RendererInfo[] rendererInfos;
+        public GameObjectActivation[] gameObjectActivations;
+        public MeshReplacement[] meshReplacements;
+        public ProjectileGhostReplacement[] projectileGhostReplacements;
+        public MinionSkinReplacement[] minionSkinReplacements;
     }
 }

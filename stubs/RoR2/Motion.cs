@@ -8,7 +8,6 @@ namespace RoR2
     {
         public bool down, wasDown, hasPressBeenClaimed;
         public bool justPressed => down && !wasDown;
-        public bool justReleased => !down && wasDown;
 
         public void PushState(bool newState)
         {
@@ -57,7 +56,6 @@ namespace RoR2
 
         public Vector3 forward
         {
-            get => Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
             set
             {
                 value.y = 0f;
@@ -94,7 +92,7 @@ namespace RoR2
         public Vector3 velocity, rootMotion, moveDirection;
         public int jumpCount;
         public float airControl = 0.25f;
-        public bool isGrounded, disableAirControlUntilCollision;
+        public bool isGrounded;
         internal float ungroundTimer;
 
         public KinematicCharacterMotor Motor => GetComponent<KinematicCharacterMotor>();
@@ -105,15 +103,12 @@ namespace RoR2
         {
             float dt = Time.fixedDeltaTime;
             var b = body;
-            if (!disableAirControlUntilCollision)
-            {
-                Vector3 want = moveDirection * walkSpeed;
-                Vector3 flat = new Vector3(velocity.x, 0f, velocity.z);
-                float accel = (b != null ? b.acceleration : 80f) * (isGrounded ? 1f : airControl);
-                flat = Vector3.MoveTowards(flat, new Vector3(want.x, 0f, want.z), accel * dt);
-                velocity.x = flat.x;
-                velocity.z = flat.z;
-            }
+            Vector3 want = moveDirection * walkSpeed;
+            Vector3 flat = new Vector3(velocity.x, 0f, velocity.z);
+            float accel = (b != null ? b.acceleration : 80f) * (isGrounded ? 1f : airControl);
+            flat = Vector3.MoveTowards(flat, new Vector3(want.x, 0f, want.z), accel * dt);
+            velocity.x = flat.x;
+            velocity.z = flat.z;
             if (!isGrounded) velocity.y += Gravity * dt;
             Vector3 old = transform.position;
             Vector3 p = old + velocity * dt + rootMotion;
@@ -130,7 +125,7 @@ namespace RoR2
                     p.y = hit.point.y;
                     isGrounded = true;
                     velocity.y = 0f;
-                    if (!wasGrounded) { jumpCount = 0; disableAirControlUntilCollision = false; }
+                    if (!wasGrounded) jumpCount = 0;
                 }
             }
             transform.position = p;
@@ -150,6 +145,6 @@ namespace KinematicCharacterController
             m.isGrounded = false;
         }
 
-        public void SetPosition(Vector3 position, bool bypassInterpolation = true) => transform.position = position;
+        public void SetPosition(Vector3 position, bool bypassInterpolation) => transform.position = position;
     }
 }

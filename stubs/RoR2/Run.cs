@@ -1,7 +1,6 @@
 // Stand-in for Risk of Rain 2 (RoR2, RoR2.CharacterAI, RoR2.UI, RoR2.Navigation): masters, inventory, player input, a simple AI, character select, the run and spawning; plain rules, not the game.
 using System;
 using System.Collections.Generic;
-using RoR2.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -14,9 +13,9 @@ namespace RoR2
 
         public int GetItemCount(ItemIndex index) => counts != null && counts.TryGetValue(index, out var n) ? n : 0;
         public int GetItemCount(ItemDef itemDef) => itemDef != null ? GetItemCount(itemDef.itemIndex) : 0;
-        public void GiveItem(ItemDef itemDef, int count = 1) { if (itemDef != null) GiveItem(itemDef.itemIndex, count); }
+        public void GiveItem(ItemDef itemDef, int count) { if (itemDef != null) GiveItem(itemDef.itemIndex, count); }
 
-        public void GiveItem(ItemIndex index, int count = 1)
+        public void GiveItem(ItemIndex index, int count)
         {
             if (index == ItemIndex.None || count == 0) return;
             if (counts == null) counts = new Dictionary<ItemIndex, int>();
@@ -74,14 +73,11 @@ namespace RoR2
             if (body.healthComponent != null) body.healthComponent.health = body.maxHealth;
             var user = LocalUserManager.GetFirstLocalUser();
             if (user != null && playerCharacterMasterController != null)
-            {
-                user.cachedMaster = this;
                 user.SetBody(body);
-            }
             return body;
         }
 
-        internal void OnBodyDeath(CharacterBody deadBody)
+        internal void OnBodyDeath()
         {
             if (playerCharacterMasterController == null) Destroy(gameObject, 3f);
         }
@@ -207,7 +203,6 @@ namespace RoR2
 
         public DifficultyIndex selectedDifficulty;
         public int stageClearCount;
-        public string sceneName;
 
         public static Run Begin(DifficultyIndex difficulty)
         {
@@ -258,7 +253,7 @@ namespace RoR2
                 Destroy(m.gameObject);
             }
             var user = LocalUserManager.GetFirstLocalUser();
-            if (user != null) { user.cachedMaster = null; user.SetBody(null); }
+            if (user != null) user.SetBody(null);
             if (instance == this) instance = null;
             Destroy(gameObject);
             SceneManager.LoadScene("title");
@@ -266,7 +261,6 @@ namespace RoR2
 
         private void LoadStage(string scene)
         {
-            sceneName = scene;
             SceneManager.LoadScene(scene);
             var ground = new GameObject("Ground");
             ground.layer = LayerIndex.world.intVal;
@@ -289,7 +283,6 @@ namespace RoR2
     {
         public UserProfile userProfile = new UserProfile();
         public CharacterBody cachedBody;
-        public CharacterMaster cachedMaster;
         public event Action onBodyChanged;
 
         internal void SetBody(CharacterBody body)

@@ -1,5 +1,4 @@
 // Stand-in for Risk of Rain 2 (RoR2, RoR2.Skills): skill definitions, families, the skill locator and skill slots with stocks and cooldowns; plain rules, not the game.
-using System;
 using System.Collections.Generic;
 using EntityStates;
 using RoR2.Skills;
@@ -10,16 +9,15 @@ namespace RoR2.Skills
     public class SkillDef : ScriptableObject
     {
         public string skillName, skillNameToken, skillDescriptionToken;
-        public string[] keywordTokens = new string[0];
+        public string[] keywordTokens;
         public Sprite icon;
         public SerializableEntityStateType activationState;
-        public string activationStateMachineName = "Weapon";
-        public InterruptPriority interruptPriority = InterruptPriority.Any;
-        public float baseRechargeInterval = 1f;
-        public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
-        public bool beginSkillCooldownOnSkillEnd, canceledFromSprinting, cancelSprintingOnActivation = true, fullRestockOnAssign = true;
-        public bool isCombatSkill = true, mustKeyPress, resetCooldownTimerOnUse, dontAllowPastMaxStocks, forceSprintDuringState;
-        public int skillIndex = -1;
+        public string activationStateMachineName;
+        public InterruptPriority interruptPriority;
+        public float baseRechargeInterval;
+        public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume;
+        public bool beginSkillCooldownOnSkillEnd, canceledFromSprinting, cancelSprintingOnActivation = true, fullRestockOnAssign;
+        public bool isCombatSkill, mustKeyPress, resetCooldownTimerOnUse, dontAllowPastMaxStocks;
     }
 
     public class SkillFamily : ScriptableObject
@@ -27,14 +25,10 @@ namespace RoR2.Skills
         public struct Variant
         {
             public SkillDef skillDef;
-            public UnlockableDef unlockableDef;
             public ViewablesCatalog.Node viewableNode;
         }
 
-        public Variant[] variants = new Variant[0];
-        public uint defaultVariantIndex;
-        public int catalogIndex = -1;
-        public SkillDef defaultSkillDef => variants.Length > 0 ? variants[defaultVariantIndex].skillDef : null;
+        public Variant[] variants;
     }
 }
 
@@ -44,10 +38,7 @@ namespace RoR2
     {
         public class Node
         {
-            public readonly string name;
-            public readonly bool isFolder;
-            public Node parent;
-            public Node(string name, bool isFolder, Node parent = null) { this.name = name; this.isFolder = isFolder; this.parent = parent; }
+            public Node(string name, bool isFolder, Node parent) { }
         }
     }
 
@@ -56,7 +47,7 @@ namespace RoR2
         public struct PassiveSkill
         {
             public bool enabled;
-            public string skillNameToken, skillDescriptionToken, keywordToken;
+            public string skillNameToken, skillDescriptionToken;
             public Sprite icon;
         }
 
@@ -90,11 +81,10 @@ namespace RoR2
     // starts), an optional override, stocks and the cooldown that refills them.
     public class GenericSkill : MonoBehaviour
     {
-        public enum SkillOverridePriority { Default, Loadout, Upgrade, Replacement, Contextual, Network }
+        public enum SkillOverridePriority { Upgrade }
 
         private class Override { public object source; public SkillDef def; public SkillOverridePriority priority; }
 
-        public string skillName;
         public SkillFamily _skillFamily;
         public int variantIndex = -1;
         public SkillDef baseSkill;
@@ -121,7 +111,6 @@ namespace RoR2
         public int maxStock { get { var d = skillDef; return d != null ? d.baseMaxStock : 0; } }
         public float finalRechargeInterval { get { var d = skillDef; return d != null ? d.baseRechargeInterval : 0f; } }
         public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
-        public bool mustKeyPress { get { var d = skillDef; return d != null && d.mustKeyPress; } }
 
         public EntityStateMachine stateMachine
         {
@@ -142,7 +131,7 @@ namespace RoR2
             var family = _skillFamily;
             if (family != null && family.variants.Length > 0)
             {
-                int i = variantIndex >= 0 && variantIndex < family.variants.Length ? variantIndex : (int)family.defaultVariantIndex;
+                int i = variantIndex >= 0 && variantIndex < family.variants.Length ? variantIndex : 0;
                 baseSkill = family.variants[i].skillDef;
             }
             stock = maxStock;
@@ -189,7 +178,6 @@ namespace RoR2
             if (state is BaseSkillState skillState) skillState.activatorSkillSlot = this;
             machine.SetNextState(state);
             stock -= d.stockToConsume;
-            if (d.resetCooldownTimerOnUse) rechargeStopwatch = 0f;
             if (d.cancelSprintingOnActivation && characterBody != null) characterBody.isSprinting = false;
             return true;
         }
@@ -219,9 +207,7 @@ namespace RoR2
 
         private void Restock()
         {
-            var d = skillDef;
-            if (d == null || d.fullRestockOnAssign) stock = maxStock;
-            else stock = Mathf.Min(stock, maxStock);
+            stock = maxStock;
             rechargeStopwatch = 0f;
         }
     }

@@ -9,10 +9,6 @@ namespace UnityEngine
     public class AnimatorControllerParameter
     {
         public string name;
-        public AnimatorControllerParameterType type;
-        public float defaultFloat;
-        public int defaultInt;
-        public bool defaultBool;
     }
 
     public class Animator : Behaviour
@@ -30,35 +26,27 @@ namespace UnityEngine
         private float runTime;
 
         public float speed = 1f;
-        public bool applyRootMotion;
         public readonly List<string> firedTriggers = new List<string>();
 
         // Stand-in setup (what the controller asset would hold).
         public void AddLayer(string name) { layers.Add(name); weights.Add(layers.Count == 1 ? 1f : 0f); }
-        public void AddParameter(string name, AnimatorControllerParameterType type) =>
-            declared.Add(new AnimatorControllerParameter { name = name, type = type });
+        public void AddParameter(string name) => declared.Add(new AnimatorControllerParameter { name = name });
         public void AddClipEvent(string clip, float time, string function, string arg) =>
             events.Add(new ClipEvent { clip = clip, time = time, function = function, arg = arg });
 
-        public int layerCount => layers.Count;
         public int GetLayerIndex(string name) => layers.IndexOf(name);
-        public string GetLayerName(int i) => layers[i];
         public float GetLayerWeight(int i) => i >= 0 && i < weights.Count ? weights[i] : 0f;
         public void SetLayerWeight(int i, float w) { if (i >= 0 && i < weights.Count) weights[i] = w; }
         public AnimatorControllerParameter[] parameters => declared.ToArray();
-        public int parameterCount => declared.Count;
 
         // Values are kept for any name, declared or not.
         public void SetFloat(string name, float v) => values[name] = v;
         public void SetFloat(string name, float v, float dampTime, float deltaTime) =>
-            values[name] = dampTime <= 0f ? v : Mathf.Lerp(GetFloat(name), v, 1f - Mathf.Exp(-deltaTime / dampTime));
+            values[name] = Mathf.Lerp(GetFloat(name), v, 1f - Mathf.Exp(-deltaTime / dampTime));
         public float GetFloat(string name) => values.TryGetValue(name, out var v) ? v : 0f;
         public void SetBool(string name, bool v) => values[name] = v ? 1f : 0f;
         public bool GetBool(string name) => GetFloat(name) != 0f;
-        public void SetInteger(string name, int v) => values[name] = v;
-        public int GetInteger(string name) => (int)GetFloat(name);
         public void SetTrigger(string name) { values[name] = 1f; firedTriggers.Add(name); }
-        public void ResetTrigger(string name) => values[name] = 0f;
 
         internal override bool Ticks => true;
 
@@ -70,7 +58,7 @@ namespace UnityEngine
             runTime = to % RunClipLength;
             foreach (var e in events.Where(e => e.clip == RunClip).ToArray())
                 for (float at = e.time; at < to; at += RunClipLength)
-                    if (at >= from) gameObject.SendMessage(e.function, e.arg, SendMessageOptions.DontRequireReceiver);
+                    if (at >= from) gameObject.SendMessage(e.function, e.arg);
         }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         public const string Header = "UnityFS-stand-in 1";
         private readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-        private bool unloaded;
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -44,7 +43,7 @@ namespace UnityEngine
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is KeyNotFoundException || e is InvalidCastException)
             {
                 Debug.LogError($"Failed to read the AssetBundle '{bundle.name}' at line {lineNo}: {e.Message}");
-                bundle.Unload(true);
+                bundle.Unload();
                 return null;
             }
             return bundle;
@@ -123,25 +122,19 @@ namespace UnityEngine
                     return null;
                 case "animator": Anim(); return null;
                 case "layer": Anim().AddLayer(rest); return null;
-                case "param": Anim().AddParameter(a[2], (AnimatorControllerParameterType)Enum.Parse(typeof(AnimatorControllerParameterType), a[1])); return null;
+                case "param": Enum.Parse(typeof(AnimatorControllerParameterType), a[1]); Anim().AddParameter(a[2]); return null;
                 case "event": Anim().AddClipEvent(a[1], F(a[2]), a[3], a.Length > 4 ? a[4] : null); return null;
             }
             throw new FormatException("unknown line '" + a[0] + "'");
         }
 
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
         public Object LoadAsset(string name, Type type) =>
-            !unloaded && name != null && assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null;
-        public T[] LoadAllAssets<T>() where T : Object => unloaded ? new T[0] : assets.Values.OfType<T>().ToArray();
-        public string[] GetAllAssetNames() => assets.Keys.ToArray();
-        public bool Contains(string name) => assets.ContainsKey(name);
+            name != null && assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null;
 
-        public void Unload(bool unloadAllLoadedObjects)
+        public void Unload()
         {
-            unloaded = true;
-            if (unloadAllLoadedObjects)
-                foreach (var o in assets.Values) DestroyImmediate(o);
+            foreach (var o in assets.Values) DestroyImmediate(o);
         }
     }
 }

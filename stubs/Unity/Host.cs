@@ -38,7 +38,6 @@ namespace UnityEngine
         {
             Application.dataPath = Path.Combine(Path.GetFullPath(gameFolder), "Risk of Rain 2_Data");
             Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
-            Application.persistentDataPath = Path.Combine(Path.GetFullPath(gameFolder), "PersistentData");
             Application.version = "1.3.9 (stand-in)";
         }
 
@@ -127,13 +126,12 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
-        internal static bool CallMessage(MonoBehaviour mb, string name, object arg)
+        internal static void CallMessage(MonoBehaviour mb, string name, object arg)
         {
             var m = Find(mb.GetType(), name);
-            if (m == null) return false;
+            if (m == null) return;
             try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-            return true;
         }
 
         internal static void Register(GameObject go) => objects.Add(go);
@@ -161,18 +159,11 @@ namespace UnityEngine
                     if (c is MonoBehaviour mb && mb.gameObject == go) mb.Sync();
         }
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position = null, Quaternion? rotation = null)
+        internal static Object Clone(Object original, Transform parent, Vector3? position = null, Quaternion? rotation = null)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var srcGo = original as GameObject ?? (original as Component)?.gameObject;
+            var srcGo = (GameObject)original;
             var map = new Dictionary<Object, Object>();
-            if (srcGo == null)
-            {
-                var copy = original.CloneRaw();
-                CopyFields(copy, map);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
             var gos = Subtree(srcGo);
             foreach (var go in gos)
             {
@@ -197,8 +188,7 @@ namespace UnityEngine
             var rt = root.transform;
             root.name = srcGo.name + "(Clone)";
             rt.parentT = null;
-            if (worldPositionStays) { rt.localPosition = srcGo.transform.position; rt.localRotation = srcGo.transform.rotation; rt.localScale = srcGo.transform.lossyScale; }
-            if (parent != null) rt.Attach(parent, worldPositionStays);
+            if (parent != null) rt.Attach(parent, false);
             if (position.HasValue) { rt.position = position.Value; rt.rotation = rotation.Value; }
             SyncTree(root);
             return map[original];

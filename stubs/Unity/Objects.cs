@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static int nextId;
-        internal int id = ++nextId;
         internal bool destroyed;
         private string objName = "";
 
@@ -19,40 +17,22 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.name = value; else objName = value; }
         }
 
-        public int GetInstanceID() => id;
-        public override string ToString() => $"{name} ({GetType().FullName})";
-
         private static bool IsNull(Object o) => (object)o == null || o.destroyed;
         public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
 
-        internal Object CloneRaw()
-        {
-            var c = (Object)MemberwiseClone();
-            c.id = ++nextId;
-            return c;
-        }
+        internal Object CloneRaw() => (Object)MemberwiseClone();
 
         public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) Host.pending.Add((obj, Time.timeAsDouble + t)); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { if (!IsNull(obj)) Host.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroy = true;
-        }
+        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Host.DestroyNow(obj); }
+        public static void DontDestroyOnLoad(Object target) => ((GameObject)target).transform.root.gameObject.dontDestroy = true;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Host.Clone(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Host.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Host.Clone(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Host.Clone(original, null, false);
+        public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Host.Clone(original, parent);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Host.Clone(original, null, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>();
@@ -78,9 +58,7 @@ namespace UnityEngine
         }
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Cylinder, Cube, Quad }
 
     public sealed class GameObject : Object
     {
@@ -88,11 +66,9 @@ namespace UnityEngine
         internal bool dontDestroy;
         private bool active = true;
         public int layer;
-        public string tag = "Untagged";
         public Transform transform { get; private set; }
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name, params Type[] types)
+        public GameObject(string name)
         {
             this.name = name;
             Host.Register(this);
@@ -100,15 +76,12 @@ namespace UnityEngine
             try { transform = new Transform(); }
             finally { Host.owner.Pop(); }
             components.Add(transform);
-            foreach (var t in types) AddComponent(t);
         }
 
         internal void SetTransformForClone(Transform t) => transform = t;
 
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => !destroyed && active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -135,17 +108,15 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 
         // includeInactive = false skips objects switched off inside the searched subtree (so a
         // dormant prefab can still be searched from its own root).
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => Below(type, includeInactive).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Below(typeof(T), includeInactive).Cast<T>().ToArray();
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Below(type, includeInactive).ToArray();
-        public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)Above(typeof(T), includeInactive).FirstOrDefault();
+        public Component GetComponentInChildren(Type type, bool includeInactive) => Below(type, includeInactive).FirstOrDefault();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => Below(typeof(T), includeInactive).Cast<T>().ToArray();
+        public T GetComponentInParent<T>() => (T)(object)Above(typeof(T)).FirstOrDefault();
 
         private IEnumerable<Component> Below(Type type, bool includeInactive)
         {
@@ -155,24 +126,19 @@ namespace UnityEngine
                 foreach (var c in child.gameObject.Below(type, includeInactive)) yield return c;
         }
 
-        private IEnumerable<Component> Above(Type type, bool includeInactive)
+        private IEnumerable<Component> Above(Type type)
         {
             for (var t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.active)
+                if (t.gameObject.active)
                     foreach (var c in t.gameObject.GetComponents(type)) yield return c;
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value)
         {
             if (!activeInHierarchy) return;
-            bool received = false;
             foreach (var c in components.ToArray())
                 if (c is MonoBehaviour mb && !mb.destroyed)
-                    received |= Host.CallMessage(mb, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError($"SendMessage {methodName} has no receiver!");
+                    Host.CallMessage(mb, methodName, value);
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -183,9 +149,7 @@ namespace UnityEngine
             {
                 case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
                 case PrimitiveType.Cube: go.AddComponent<BoxCollider>(); break;
-                case PrimitiveType.Capsule:
                 case PrimitiveType.Cylinder: go.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f); break;
-                case PrimitiveType.Plane: go.AddComponent<BoxCollider>().size = new Vector3(10f, 0f, 10f); break;
                 case PrimitiveType.Quad: go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f); break;
             }
             return go;
@@ -204,20 +168,11 @@ namespace UnityEngine
         internal virtual void Tick(float dt) { }
 
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.tag == t;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            gameObject.SendMessage(methodName, value, options);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
     }
 
     public class Transform : Component, IEnumerable
@@ -228,7 +183,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentT; set => SetParent(value, true); }
+        public Transform parent => parentT;
         public Transform root => parentT == null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int i) => children[i];
@@ -241,18 +196,6 @@ namespace UnityEngine
             return false;
         }
 
-        public Transform Find(string n)
-        {
-            Transform cur = this;
-            foreach (var part in n.Split('/'))
-            {
-                cur = cur.children.FirstOrDefault(c => c.name == part);
-                if (cur == null) return null;
-            }
-            return cur;
-        }
-
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentT) return;
@@ -289,11 +232,10 @@ namespace UnityEngine
             set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -306,13 +248,8 @@ namespace UnityEngine
             v = Quaternion.Inverse(localRotation) * (v - localPosition);
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
     }
 
     public class Behaviour : Component
@@ -323,7 +260,6 @@ namespace UnityEngine
             get => isEnabled;
             set { if (isEnabled == value) return; isEnabled = value; (this as MonoBehaviour)?.Sync(); }
         }
-        public bool isActiveAndEnabled => isEnabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -360,8 +296,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; coroutines.Remove(c); } }
-        public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
     }
 
     public class YieldInstruction { }
@@ -372,42 +306,23 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
     public sealed class Coroutine : YieldInstruction
     {
-        private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        private readonly IEnumerator routine;
         private double wakeAt;
-        private Coroutine waitFor;
         internal bool done;
 
-        internal Coroutine(IEnumerator routine) { stack.Push(routine); }
+        internal Coroutine(IEnumerator routine) { this.routine = routine; }
 
-        // Runs until the next yield that waits; nested enumerators run in place.
+        // Runs until the next yield (a WaitForSeconds).
         internal void Step()
         {
-            while (!done)
-            {
-                if (Time.timeAsDouble < wakeAt - 1e-9 || (waitFor != null && !waitFor.done)) return;
-                waitFor = null;
-                var top = stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); done = true; return; }
-                if (!more)
-                {
-                    stack.Pop();
-                    if (stack.Count == 0) done = true;
-                    continue;
-                }
-                switch (top.Current)
-                {
-                    case WaitForSeconds w: wakeAt = Time.timeAsDouble + w.seconds; return;
-                    case Coroutine c: waitFor = c; if (!c.done) return; break;
-                    case IEnumerator e: stack.Push(e); break;
-                    default: return;
-                }
-            }
+            if (done || Time.timeAsDouble < wakeAt - 1e-9) return;
+            bool more;
+            try { more = routine.MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); done = true; return; }
+            if (!more) done = true;
+            else wakeAt = Time.timeAsDouble + ((WaitForSeconds)routine.Current).seconds;
         }
     }
 
@@ -418,7 +333,6 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float time => (float)now;
         public static double timeAsDouble => now;
-        public static float fixedTime => (float)now;
         public static float deltaTime => Step * timeScale;
         public static float fixedDeltaTime => Step * timeScale;
         public static float unscaledTime => (float)unscaledNow;
@@ -427,12 +341,10 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Exception }
 
     public static class Debug
     {
-        public static void Log(object message) => Application.Emit(LogType.Log, message);
-        public static void LogWarning(object message) => Application.Emit(LogType.Warning, message);
         public static void LogError(object message) => Application.Emit(LogType.Error, message);
         public static void LogException(Exception e) => Application.Emit(LogType.Exception, e);
     }
@@ -442,19 +354,17 @@ namespace UnityEngine
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
 
-        public static string dataPath = "";
-        public static string streamingAssetsPath = "";
-        public static string persistentDataPath = "";
-        public static string version = "1.3.9 (stand-in)";
-        public static string unityVersion = "2021.3.33f1";
+        public static string dataPath;
+        public static string streamingAssetsPath;
+        public static string version;
 
-        // Goes to the listeners (BepInEx's log); without any, warnings and errors go to stderr.
+        // Goes to the listeners (BepInEx's log); without any, to stderr.
         internal static void Emit(LogType type, object message)
         {
             string text = message is Exception e ? e.GetType().Name + ": " + e.Message : message?.ToString() ?? "Null";
             string stack = message is Exception ex ? ex.StackTrace ?? "" : "";
             if (logMessageReceived != null) logMessageReceived(text, stack, type);
-            else if (type != LogType.Log) Console.Error.WriteLine($"[Unity {type}] {text}{(stack.Length > 0 ? "\n" + stack : "")}");
+            else Console.Error.WriteLine($"[Unity {type}] {text}{(stack.Length > 0 ? "\n" + stack : "")}");
         }
     }
 }

@@ -4,16 +4,15 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore }
 
     public struct Ray
     {
         private Vector3 dir;
         public Vector3 origin;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Vector3 direction => dir;
         public Vector3 GetPoint(float distance) => origin + dir * distance;
-        public override string ToString() => $"Origin: {origin}, Dir: {dir}";
     }
 
     public struct RaycastHit
@@ -21,14 +20,10 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collider : Component
     {
-        public bool enabled = true;
-        public bool isTrigger;
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public virtual Vector3 ClosestPoint(Vector3 p) => transform.position;
 
         // Entry distance along a unit direction, or false when missed or starting inside.
@@ -78,17 +73,6 @@ namespace UnityEngine
             Vector3 l = transform.InverseTransformPoint(p) - center, h = size * 0.5f;
             return transform.TransformPoint(center + Vector3.Max(-h, Vector3.Min(h, l)));
         }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                var b = new Bounds(transform.TransformPoint(center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(transform.TransformPoint(center + Vector3.Scale(size * 0.5f, new Vector3((i & 1) * 2 - 1, (i & 2) - 1, (i & 4) / 2 - 1))));
-                return b;
-            }
-        }
     }
 
     public class SphereCollider : Collider
@@ -118,31 +102,22 @@ namespace UnityEngine
             float r = WorldRadius;
             return v.magnitude <= r ? p : c + v.normalized * r;
         }
-
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.one * (2f * WorldRadius));
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
-        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers = true;
-
-        private static IEnumerable<Collider> Live(int mask, QueryTriggerInteraction q)
+        private static IEnumerable<Collider> Live(int mask)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
             foreach (var c in Host.colliders.ToArray())
-                if (!c.destroyed && c.enabled && (triggers || !c.isTrigger) && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy)
+                if (!c.destroyed && (mask & (1 << c.gameObject.layer)) != 0 && c.gameObject.activeInHierarchy)
                     yield return c;
         }
 
-        private static List<RaycastHit> Cast(Vector3 o, Vector3 d, float max, int mask, QueryTriggerInteraction q)
+        private static List<RaycastHit> Cast(Vector3 o, Vector3 d, float max, int mask)
         {
             d = d.normalized;
             var hits = new List<RaycastHit>();
-            foreach (var c in Live(mask, q))
+            foreach (var c in Live(mask))
                 if (c.Hit(o, d, out float t, out var n) && t <= max)
                     hits.Add(new RaycastHit { point = o + d * t, normal = n, distance = t, collider = c });
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
@@ -155,21 +130,14 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            First(Cast(origin, direction, maxDistance, layerMask, q), out hitInfo);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
+            int layerMask, QueryTriggerInteraction q) =>
+            First(Cast(origin, direction, maxDistance, layerMask), out hitInfo);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance,
+            int layerMask, QueryTriggerInteraction q) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, q);
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
-            Live(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
+            Live(layerMask).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
     }
 }

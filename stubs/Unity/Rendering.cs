@@ -6,29 +6,24 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View, TransformZ }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGBAFloat = 20, DXT1 = 10, DXT5 = 12 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum LineAlignment { TransformZ }
+    public enum LineTextureMode { Stretch }
+    public enum LightType { Point }
+    public enum TextureFormat { RGBA32 }
+    public enum TextureWrapMode { Clamp }
+    public enum FilterMode { Bilinear }
 
     public class Renderer : Component
     {
         private Material[] mats = new Material[0];
-        private bool instanced;
         public bool enabled = true;
-        public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
-        public int sortingOrder;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-        public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        public ShadowCastingMode shadowCastingMode;
+        public bool receiveShadows;
 
         public Material sharedMaterial
         {
@@ -38,39 +33,22 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get => (Material[])mats.Clone();
-            set { mats = (Material[])(value ?? new Material[0]).Clone(); instanced = false; }
+            set => mats = (Material[])(value ?? new Material[0]).Clone();
         }
 
-        // The first read makes per-renderer copies, like Unity's renderer.material.
-        public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; instanced = true; } }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; instanced = true; } }
-
-        private void Instance()
-        {
-            if (instanced) return;
-            instanced = true;
-            for (int i = 0; i < mats.Length; i++)
-                if (mats[i] != null) mats[i] = new Material(mats[i]) { name = mats[i].name + " (Instance)" };
-        }
-
-        internal override void OnCloned() => instanced = false;
+        public Material material { set => sharedMaterial = value; }
     }
 
     public class MeshRenderer : Renderer { }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Transform rootBone;
-        public Transform[] bones = new Transform[0];
-        public bool updateWhenOffscreen;
-    }
+    public class SkinnedMeshRenderer : Renderer { }
 
     public class LineRenderer : Renderer
     {
         private Vector3[] points = new Vector3[0];
-        public bool loop, useWorldSpace = true;
-        public float widthMultiplier = 1f;
-        public AnimationCurve widthCurve = AnimationCurve.Constant(0f, 1f, 1f);
+        public bool loop, useWorldSpace;
+        public float widthMultiplier;
+        public AnimationCurve widthCurve;
         public Gradient colorGradient = new Gradient();
         public LineAlignment alignment;
         public LineTextureMode textureMode;
@@ -82,12 +60,7 @@ namespace UnityEngine
             set { var p = points; Array.Resize(ref p, Math.Max(0, value)); points = p; }
         }
         public void SetPosition(int i, Vector3 p) => points[i] = p;
-        public Vector3 GetPosition(int i) => points[i];
         public void SetPositions(Vector3[] ps) { positionCount = ps.Length; ps.CopyTo(points, 0); }
-        public int GetPositions(Vector3[] ps) { int n = Math.Min(ps.Length, points.Length); Array.Copy(points, ps, n); return n; }
-        public float startWidth { get => widthCurve.Evaluate(0f) * widthMultiplier; set => SetWidths(value, endWidth); }
-        public float endWidth { get => widthCurve.Evaluate(1f) * widthMultiplier; set => SetWidths(startWidth, value); }
-        private void SetWidths(float s, float e) { widthMultiplier = 1f; widthCurve = AnimationCurve.Linear(0f, s, 1f, e); }
         public Color startColor { get => colorGradient.Evaluate(0f); set => SetColors(value, endColor); }
         public Color endColor { get => colorGradient.Evaluate(1f); set => SetColors(startColor, value); }
         private void SetColors(Color s, Color e)
@@ -100,23 +73,20 @@ namespace UnityEngine
 
     public class TrailRenderer : LineRenderer
     {
-        public float time = 5f, minVertexDistance = 0.1f;
-        public bool emitting = true, autodestruct;
-        public void Clear() => positionCount = 0;
+        public float time = 5f, minVertexDistance;
+        public bool emitting = true;
     }
 
     public class Light : Behaviour
     {
-        public LightType type = LightType.Point;
-        public Color color = Color.white;
-        public float range = 10f, intensity = 1f, spotAngle = 30f, bounceIntensity = 1f;
-        public LightShadows shadows;
+        public LightType type;
+        public Color color;
+        public float range, intensity;
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        public static Camera main => null;
     }
 
     public class Shader : Object
@@ -134,8 +104,6 @@ namespace UnityEngine
         }
 
         internal bool Declares(string p) => Array.IndexOf(props, p) >= 0;
-        public int GetPropertyCount() => props.Length;
-        public string GetPropertyName(int i) => props[i];
 
         public static Shader Find(string name)
         {
@@ -178,47 +146,36 @@ namespace UnityEngine
         public Color GetColor(string n) => Get(n, n == "_Color" || n == "_TintColor" ? Color.white : Color.clear);
         public void SetFloat(string n, float f) => values[n] = f;
         public float GetFloat(string n) => Get(n, 0f);
-        public void SetInt(string n, int i) => values[n] = (float)i;
-        public int GetInt(string n) => (int)GetFloat(n);
         public void SetTexture(string n, Texture t) => values[n] = t;
-        public Texture GetTexture(string n) => Get<Texture>(n, null);
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Color color { set => SetColor("_Color", value); }
+        public Texture mainTexture { set => SetTexture("_MainTex", value); }
 
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
         public bool IsKeywordEnabled(string k) => keywords.Contains(k);
-        public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = new HashSet<string>(value ?? new string[0]); }
     }
 
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
         public TextureWrapMode wrapMode;
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public int anisoLevel = 1;
+        public FilterMode filterMode;
     }
 
     public class Texture2D : Texture
     {
-        private Color[] pixels;
         private int w, h;
-        public TextureFormat format;
+        private Color[] pixels;
         private static Texture2D white;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height, format, mipChain, false) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear)
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.format = format;
             Reinitialize(width, height);
         }
 
-        public override int width { get => w; set { } }
-        public override int height { get => h; set { } }
+        public int width => w;
+        public int height => h;
 
-        public static Texture2D whiteTexture => white ?? (white = new Texture2D(4, 4) { name = "UnityWhite", pixels = Enumerable.Repeat(Color.white, 16).ToArray() });
+        public static Texture2D whiteTexture => white ?? (white = new Texture2D(4, 4) { name = "UnityWhite" });
 
         public bool Reinitialize(int width, int height)
         {
@@ -228,20 +185,17 @@ namespace UnityEngine
             return true;
         }
 
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
+        public void SetPixel(int x, int y, Color c) { pixels[y * w + x] = c; }
+        public void SetPixels(Color[] colors) { colors.CopyTo(pixels, 0); }
+        public void Apply() { }
 
-        // Reads the size from a PNG's IHDR chunk; the pixels are not decoded (left white).
-        public bool LoadImage(byte[] data, bool markNonReadable = false)
+        // Reads the size from a PNG's IHDR chunk; the pixels are not decoded.
+        public bool LoadImage(byte[] data)
         {
             byte[] sig = { 137, 80, 78, 71, 13, 10, 26, 10 };
             if (data == null || data.Length < 24 || !data.Take(8).SequenceEqual(sig)) return false;
             int Be(int o) => (data[o] << 24) | (data[o + 1] << 16) | (data[o + 2] << 8) | data[o + 3];
             Reinitialize(Be(16), Be(20));
-            for (int i = 0; i < pixels.Length; i++) pixels[i] = Color.white;
             return true;
         }
     }
@@ -249,11 +203,7 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 }
