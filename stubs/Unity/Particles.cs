@@ -27,7 +27,8 @@ namespace UnityEngine
             public static implicit operator MinMaxGradient(Color color) => default;
         }
 
-        internal class MainData
+        // Modules are plain settings that the system keeps; nothing is simulated or drawn.
+        public class MainModule
         {
             public bool loop, playOnAwake;
             public MinMaxCurve startLifetime, startSpeed, startSize, gravityModifier;
@@ -36,102 +37,44 @@ namespace UnityEngine
             public int maxParticles;
         }
 
-        public struct MainModule
-        {
-            internal MainData d;
-            public ref bool loop => ref d.loop;
-            public ref bool playOnAwake => ref d.playOnAwake;
-            public ref MinMaxCurve startLifetime => ref d.startLifetime;
-            public ref MinMaxCurve startSpeed => ref d.startSpeed;
-            public ref MinMaxCurve startSize => ref d.startSize;
-            public ref MinMaxCurve gravityModifier => ref d.gravityModifier;
-            public ref MinMaxGradient startColor => ref d.startColor;
-            public ref ParticleSystemSimulationSpace simulationSpace => ref d.simulationSpace;
-            public ref int maxParticles => ref d.maxParticles;
-        }
-
-        internal class EmissionData
+        public class EmissionModule
         {
             public bool enabled;
             public MinMaxCurve rateOverTime, rateOverDistance;
         }
 
-        public struct EmissionModule
-        {
-            internal EmissionData d;
-            public ref bool enabled => ref d.enabled;
-            public ref MinMaxCurve rateOverTime => ref d.rateOverTime;
-            public ref MinMaxCurve rateOverDistance => ref d.rateOverDistance;
-        }
-
-        internal class ShapeData
+        public class ShapeModule
         {
             public ParticleSystemShapeType shapeType;
             public float radius, angle;
             public Vector3 rotation;
         }
 
-        public struct ShapeModule
-        {
-            internal ShapeData d;
-            public ref ParticleSystemShapeType shapeType => ref d.shapeType;
-            public ref float radius => ref d.radius;
-            public ref float angle => ref d.angle;
-            public ref Vector3 rotation => ref d.rotation;
-        }
-
-        internal class VectorData
+        public class VelocityOverLifetimeModule
         {
             public bool enabled;
             public ParticleSystemSimulationSpace space;
             public MinMaxCurve x, y, z, orbitalX, orbitalY;
         }
 
-        public struct VelocityOverLifetimeModule
-        {
-            internal VectorData d;
-            public ref bool enabled => ref d.enabled;
-            public ref ParticleSystemSimulationSpace space => ref d.space;
-            public ref MinMaxCurve x => ref d.x;
-            public ref MinMaxCurve y => ref d.y;
-            public ref MinMaxCurve z => ref d.z;
-            public ref MinMaxCurve orbitalX => ref d.orbitalX;
-            public ref MinMaxCurve orbitalY => ref d.orbitalY;
-        }
-
-        internal class LifetimeData
+        public class ColorOverLifetimeModule
         {
             public bool enabled;
             public MinMaxGradient color;
-            public MinMaxCurve curve;
         }
 
-        public struct ColorOverLifetimeModule
+        public class SizeOverLifetimeModule
         {
-            internal LifetimeData d;
-            public ref bool enabled => ref d.enabled;
-            public ref MinMaxGradient color => ref d.color;
+            public bool enabled;
+            public MinMaxCurve size;
         }
 
-        public struct SizeOverLifetimeModule
-        {
-            internal LifetimeData d;
-            public ref bool enabled => ref d.enabled;
-            public ref MinMaxCurve size => ref d.curve;
-        }
-
-        private MainData mainD = new MainData();
-        private EmissionData emissionD = new EmissionData();
-        private ShapeData shapeD = new ShapeData();
-        private VectorData velocityD = new VectorData();
-        private LifetimeData colorD = new LifetimeData(), sizeD = new LifetimeData();
-
-        public MainModule main => new MainModule { d = mainD };
-        public EmissionModule emission => new EmissionModule { d = emissionD };
-        public ShapeModule shape => new ShapeModule { d = shapeD };
-        public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule { d = velocityD };
-        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule { d = colorD };
-        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule { d = sizeD };
+        public MainModule main { get; } = new MainModule();
+        public EmissionModule emission { get; } = new EmissionModule();
+        public ShapeModule shape { get; } = new ShapeModule();
+        public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
+        public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
+        public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
 
         internal override void OnAdded()
         {
