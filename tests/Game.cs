@@ -14,6 +14,12 @@ namespace Tests
         public static readonly string ExampleDir = typeof(Game).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
             .First(a => a.Key == "ExampleDir").Value;
 
+        // The folders an earlier test run left behind are removed once, before the first game.
+        static Game()
+        {
+            foreach (var d in Directory.GetDirectories(Path.GetTempPath(), "cinderwake-test-*")) Directory.Delete(d, true);
+        }
+
         public readonly string Root = Path.Combine(Path.GetTempPath(), "cinderwake-test-" + Guid.NewGuid().ToString("N"));
         public string Plugins => Path.Combine(Root, "BepInEx", "plugins");
         public string Config => Path.Combine(Root, "BepInEx", "config", "com.cinderwake.survivor.cfg");
