@@ -134,6 +134,16 @@ namespace Example
         }
 
         static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+        static string Range(ParticleSystem.MinMaxCurve c) => c.constantMin == c.constantMax
+            ? c.constantMax.ToString("0.##", CultureInfo.InvariantCulture) : string.Format(CultureInfo.InvariantCulture, "{0:0.##}..{1:0.##}", c.constantMin, c.constantMax);
+
+        // Euler angles in Unity's order (Z, then X, then Y), read back from where the axes point.
+        static string Euler(Quaternion q)
+        {
+            Vector3 f = q * Vector3.forward, r = q * Vector3.right, u = q * Vector3.up;
+            return V(new Vector3(0f - Mathf.Asin(Mathf.Clamp(f.y, -1f, 1f)), Mathf.Atan2(f.x, f.z), Mathf.Atan2(r.y, u.y)) * Mathf.Rad2Deg);
+        }
+
         static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}, {2:0.0})", v.x, v.y, v.z);
 
         static SkillSlot Slot(string s) => (SkillSlot)Enum.Parse(typeof(SkillSlot), s, true);
@@ -187,7 +197,8 @@ namespace Example
             EffectManager.spawned.Clear();
             // The mod's own effects (CinderwakeVFX objects) alive now.
             Console.WriteLine("vfx: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Transform>()
-                .Where(t => t.name.StartsWith("CW_") && !t.name.StartsWith("CW_Anchor_")).Select(t => t.name + (t.parent != null ? " on " + t.parent.name : ""))
+                .Where(t => t.name.StartsWith("CW_") && !t.name.StartsWith("CW_Anchor_")).Select(t => t.name + (t.parent != null ? " on " + t.parent.name : "")
+                    + (t.GetComponent<ParticleSystem>() is ParticleSystem ps && ps.emission.enabled ? " rate " + Range(ps.emission.rateOverTime) : ""))
                 .GroupBy(n => n).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
             foreach (var c in Chat.log) Console.WriteLine("chat: " + c);
             Chat.log.Clear();
@@ -202,6 +213,10 @@ namespace Example
                     + string.Format(CultureInfo.InvariantCulture, " (action layer {0:0.00}, speed {1:0.##})",
                     anim.GetLayerIndex("Action") >= 0 ? anim.GetLayerWeight(anim.GetLayerIndex("Action")) : 0f, anim.speed));
                 anim.firedTriggers.Clear();
+                Console.WriteLine("animator " + anim.name + ": " + string.Join(", ", Enumerable.Range(0, anim.layerCount).Select(i =>
+                    anim.GetLayerName(i) + string.Format(CultureInfo.InvariantCulture, " {0:0.00}", anim.GetLayerWeight(i)))) + "; " + string.Join(", ",
+                    anim.parameters.Select(p => p.name + " " + (p.type == AnimatorControllerParameterType.Bool ? anim.GetBool(p.name).ToString()
+                    : anim.GetFloat(p.name).ToString("0.00", CultureInfo.InvariantCulture)))));
             }
         }
 
@@ -217,7 +232,7 @@ namespace Example
         }
 
         // The model under the player's body (or, before a run, the character-select display): every
-        // object with its scale, whether it is active, and its renderers' state.
+        // object with its scale, position and rotation, whether it is active, and its renderers' state.
         static void PrintModel(PlayerCharacterMasterController pc)
         {
             var body = pc != null ? pc.master.GetBody() : null;
@@ -225,7 +240,7 @@ namespace Example
             void Walk(Transform t, int depth)
             {
                 var line = new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " (inactive)")
-                    + string.Format(CultureInfo.InvariantCulture, " scale {0:0.###} pos {1}", t.localScale.y, V(t.localPosition));
+                    + string.Format(CultureInfo.InvariantCulture, " scale {0:0.###} pos {1} rot {2}", t.localScale.y, V(t.localPosition), Euler(t.localRotation));
                 foreach (var r in t.GetComponents<Renderer>())
                 {
                     var mat = r.sharedMaterial;

@@ -67,7 +67,7 @@ namespace Tests
         {
             var s = Out(new Game().Play(Run + "move 0 1\nhold sprint\nwait 1\nstatus\nwait 1\nstatus\npress jump\nwait 0.1\nstatus\nwait 0.4\nstatus\n"
                 + "wait 1.5\nrelease sprint\nwait 0.5\nstatus\nwait 1\nstatus\nhold sprint\nwait 5\nstatus\nwait 6\nstatus\n"
-                + "move 0 0\nwait 1\nstatus\nwait 0.5\nstatus\n"), "status");
+                + "move 0 0\nwait 1\nstatus\nwait 0.5\nstatus\nwait 1\nstatus\n"), "status");
             var h = s.Select(Heat).ToArray();
             Assert.InRange(h[1] - h[0], 8.7, 9.3);
             Assert.Contains("airborne", s[3]);
@@ -80,7 +80,10 @@ namespace Tests
                 Assert.Equal(before < 50 && h[i] >= 50, s[i].Contains("Play_mage_m1_cast_fire"));
                 Assert.Equal(before < 100 && h[i] >= 100, s[i].Contains("Play_item_proc_crit_cooldown"));
                 Assert.Equal(h[i] >= 10 ? "x" + (int)(h[i] / 10) : "", Get(s[i], "bdCinderwakeHeat (x\\d+)"));
-                Assert.Equal(h[i] >= 50, s[i].Contains("CW_Embers on CinderwakeBody"));
+                // The aura comes at 50 Heat and stays: 8 a second at 50, 48 at 100, none under 50.
+                var rate = Game.All(s[i], "CW_Embers on CinderwakeBody\\S* rate ([\\d.]+)");
+                Assert.Equal(h.Take(i + 1).Any(x => x >= 50) ? 1 : 0, rate.Length);
+                if (rate.Length > 0) Assert.Equal(h[i] >= 50 ? 8 + 0.8 * (h[i] - 50) : 0, rate[0], 0.1);
             }
         }
 
@@ -116,6 +119,14 @@ namespace Tests
                 + "press utility\nwait 1\nstatus\npress special\nwait 1\nstatus\nwait 8\nspawn BrotherMaster 0 12.5\nwait 5\nstatus\n"), "status");
             Assert.Matches("^cast \\(.*\\|grapple \\(.*\\|plant, dash \\(.*\\|ignite \\(.*\\|death \\(", Anim(s));
             Assert.Matches("Play_mage_R_end\neffects: \nvfx: .*CW_Burst, CW_Flash", s[4]);
+        }
+
+        [Fact]
+        public void AimBendHoldsFrameAfterFrame()
+        {
+            // Aiming 40 degrees up tilts the chest 14 degrees and the head 14 more, every frame alike.
+            var m = Out(new Game().Play(Run + "aim 0 0.6428 0.766\nwait 0.5\nmodel\nwait 1\nmodel\n"), "model");
+            Assert.All(m, b => Assert.Matches(" Chest [^\n]* rot \\(-14\\.0, 0\\.0, 0\\.0\\)\n(.*\n)* +Head [^\n]* rot \\(-14\\.0, 0\\.0, 0\\.0\\)", b));
         }
     }
 }

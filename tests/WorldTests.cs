@@ -63,7 +63,7 @@ namespace Tests
             var parts = game.Play("select Cinderwake\nmodel\nrun rainstorm\nmodel\n").Split("> run rainstorm");
             foreach (var (part, body) in new[] { (parts[0], false), (parts[1], true) })
             {
-                Assert.Contains("\n  mdlCinderwake scale 1.25 pos (0.0, 0.0, 0.0)\n", part);
+                Assert.Contains("\n  mdlCinderwake scale 1.25 pos (0.0, 0.0, 0.0) rot ", part);
                 Assert.Contains("SK_KEEPER_Lantern (inactive)", part);
                 Assert.Matches(@"MercMesh [^\n]*\[SkinnedMeshRenderer off", part);
                 Assert.Matches(@"MercScarf [^\n]*\[MeshRenderer off", part);
@@ -90,7 +90,7 @@ namespace Tests
         {
             var game = new Game("[Model]\nScale = 2\nYOffset = 0.5\nUseHopooShader = false\n[Debug]\nDumpMercHierarchy = true\n[Visuals]\nItemDisplaysOnModel = false\n");
             var output = game.Play("select Cinderwake\nmodel\nrun rainstorm\nmodel\n");
-            Assert.Equal(2, Regex.Matches(output, @"\n  mdlCinderwake scale 2\.5 pos \(0\.0, 0\.5, 0\.0\)\n").Count);
+            Assert.Equal(2, Regex.Matches(output, @"\n  mdlCinderwake scale 2\.5 pos \(0\.0, 0\.5, 0\.0\) rot ").Count);
             Assert.Matches(@"Body_Emissive [^\n]*matCinderwakeEmissive Standard color", output);
             Assert.DoesNotMatch("matCinderwake[A-Za-z]+ Hopoo", output);
             Assert.DoesNotContain("CW_Anchor_", output);

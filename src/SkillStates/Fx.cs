@@ -11,9 +11,10 @@ namespace Cinderwake.SkillStates
         public static Color Core => CinderwakeContent.Core;
 
         /// <summary>
-        /// Sparks, embers, a ground ring, a flash and the game's explosion at pos, all sized by
-        /// radius. Example: a big impact of radius 9 throws 45 sparks at up to 18 m/s and a ring
-        /// 9 m wide; a small one of radius 2.5 throws 8.
+        /// Sparks, embers, a ground ring and a flash at pos, all sized by radius; local only, as
+        /// the game's networked explosion goes with the authority's blast. Example: a big impact
+        /// of radius 9 throws 45 sparks at up to 18 m/s and a ring 9 m wide; a small one of
+        /// radius 2.5 throws 8.
         /// </summary>
         public static void Impact(Vector3 pos, float radius, bool big)
         {
@@ -23,7 +24,6 @@ namespace Cinderwake.SkillStates
             CinderwakeVFX.Burst(up, sparks / 2, radius * 0.5f, 0.4f, 0.8f, Cyan, false, -0.3f, radius * 0.15f);
             CinderwakeVFX.Ring(pos + Vector3.up * 0.05f, radius, big ? 0.45f : 0.3f, Cyan, big ? 0.5f : 0.25f);
             CinderwakeVFX.Flash(pos + Vector3.up, radius * 2f, big ? 6f : 3f, big ? 0.4f : 0.25f, Cyan);
-            CinderwakeContent.PlayEffect(CinderwakeContent.explosionEffect, pos, radius);
         }
 
         /// <summary>Hit-stop on the body's model, through its anim driver; nothing without one.</summary>

@@ -131,6 +131,7 @@ namespace Cinderwake.SkillStates
                 damageType = DamageType.IgniteOnHit,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
             }.Fire();
+            CinderwakeContent.PlayEffect(CinderwakeContent.explosionEffect, pos, ExplosionRadius);
         }
 
         public override void OnExit()

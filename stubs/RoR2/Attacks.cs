@@ -25,7 +25,7 @@ namespace RoR2
             var box = body.mainHurtBox;
             var sphere = box != null ? box.GetComponent<SphereCollider>() : null;
             if (sphere == null) { center = body.corePosition; radius = 1f; return; }
-            center = sphere.transform.TransformPoint(sphere.center);
+            center = sphere.transform.position;
             var s = sphere.transform.lossyScale;
             radius = sphere.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
         }

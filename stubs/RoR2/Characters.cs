@@ -38,10 +38,8 @@ namespace RoR2
     public static class GlobalEventManager
     {
         public static event Action<DamageReport> onCharacterDeathGlobal;
-        public static event Action<DamageReport> onServerDamageDealt;
 
         internal static void CharacterDied(DamageReport report) => onCharacterDeathGlobal?.Invoke(report);
-        internal static void DamageDealt(DamageReport report) => onServerDamageDealt?.Invoke(report);
     }
 
     public class TeamComponent : MonoBehaviour
@@ -253,9 +251,7 @@ namespace RoR2
                 burnPerSecond = Mathf.Max(burnPerSecond, raw * 0.5f / 4f);
                 burnAttacker = damageInfo.attacker;
             }
-            var report = new DamageReport(damageInfo, this);
-            GlobalEventManager.DamageDealt(report);
-            if (health <= 0f) Die(report);
+            if (health <= 0f) Die(new DamageReport(damageInfo, this));
         }
 
         public float Heal(float amount, ProcChainMask procChainMask, bool nonRegen = true)

@@ -232,14 +232,11 @@ namespace RoR2
             m.initialStateType = m.mainStateType = new SerializableEntityStateType(main);
         }
 
-        // The model: Animator, CharacterModel, ChildLocator (bones), ModelSkinController with a
+        // The model: CharacterModel, ChildLocator (bones), ModelSkinController with a
         // default skin, mesh renderers, a sword aura (particles) and trail, and the hurt box.
         private static Transform Model(string mdlName, string prefix, Transform parent, float hurtRadius)
         {
             var mdl = Child(mdlName, parent);
-            var anim = mdl.gameObject.AddComponent<Animator>();
-            foreach (var layer in new[] { "Base Layer", "Body", "Gesture, Additive", "Gesture, Override", "Impact" }) anim.AddLayer(layer);
-            foreach (var p in new[] { "isMoving", "isSprinting", "isGrounded", "walkSpeed", "aimPitchCycle", "aimYawCycle" }) anim.AddParameter(p);
             var model = mdl.gameObject.AddComponent<CharacterModel>();
             var childLocator = mdl.gameObject.AddComponent<ChildLocator>();
             var skins = mdl.gameObject.AddComponent<ModelSkinController>();

@@ -198,11 +198,9 @@ namespace RoR2
     public class Run : MonoBehaviour
     {
         public static Run instance;
-        public static event Action<Run> onRunStartGlobal;
         public static event Action<Run, RunReport> onClientGameOverGlobal;
 
         public DifficultyIndex selectedDifficulty;
-        public int stageClearCount;
 
         public static Run Begin(DifficultyIndex difficulty)
         {
@@ -224,14 +222,12 @@ namespace RoR2
             master.teamIndex = TeamIndex.Player;
             master.skillVariants = (int[])CharacterSelect.skillVariants.Clone();
             master.skinIndex = CharacterSelect.skin;
-            onRunStartGlobal?.Invoke(instance);
             master.SpawnBody(Vector3.zero, Quaternion.identity);
             return instance;
         }
 
         public void AdvanceStage(string sceneName)
         {
-            stageClearCount++;
             LoadStage(sceneName);
             foreach (var pc in PlayerCharacterMasterController.instances.ToArray())
                 pc.master.SpawnBody(Vector3.zero, Quaternion.identity);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): AssetBundle reading the stand-in's plain text bundle format (textures, sprites, materials, prefabs); a plain engine, not a renderer.
+// Stand-in for the Unity engine (UnityEngine): AssetBundle reading the stand-in's plain text bundle format (textures, materials, prefabs); a plain engine, not a renderer.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,12 +8,12 @@ using System.Linq;
 namespace UnityEngine
 {
     // Format: first line "UnityFS-stand-in 1"; '#' lines are comments; two spaces of indent per
-    // level. Top level: "texture <name> <w> <h> [r g b a]", "sprite <name> <texture>",
-    // "material <name> <shader name>" (lines under it: "color <prop> r g b [a]", "float <prop> v",
-    // "tex <prop> <texture>", "keyword <K>"), "prefab <name>". Under a prefab or node, one level
-    // deeper: "node <name> [x y z [ex ey ez [sx sy sz]]]", "smr <material...>", "mr <material...>",
-    // "box cx cy cz sx sy sz", "sphere cx cy cz r", "animator", "layer <name>",
-    // "param <Float|Int|Bool|Trigger> <name>", "event <clip> <time> <function> <arg>".
+    // level. Top level: "texture <name> <w> <h> [r g b a]", "material <name> <shader name>"
+    // (lines under it: "color <prop> r g b [a]", "float <prop> v", "keyword <K>"), "prefab <name>".
+    // Under a prefab or node, one level deeper: "node <name> [x y z]", "smr <material...>",
+    // "animator", "layer <name>", "param <Float|Int|Bool|Trigger> <name>",
+    // "clip <name> <length> <bool...>" (loops while all the bools hold) and
+    // "event <clip> <time> <function> <arg>". Nodes after the animator are its bones.
     public class AssetBundle : Object
     {
         public const string Header = "UnityFS-stand-in 1";
@@ -68,11 +68,6 @@ namespace UnityEngine
                         var tex = new Texture2D(int.Parse(a[2]), int.Parse(a[3]), TextureFormat.RGBA32, false) { name = a[1] };
                         if (a.Length >= 8) tex.SetPixels(Enumerable.Repeat(new Color(F(a[4]), F(a[5]), F(a[6]), F(a[7])), tex.width * tex.height).ToArray());
                         return assets[a[1]] = tex;
-                    case "sprite":
-                        var st = Asset<Texture2D>(a[2]);
-                        var sp = Sprite.Create(st, new Rect(0f, 0f, st.width, st.height), new Vector2(0.5f, 0.5f));
-                        sp.name = a[1];
-                        return assets[a[1]] = sp;
                     case "material":
                         var shaderName = rest.Substring(a[1].Length).Trim();
                         return assets[a[1]] = new Material(Shader.Find(shaderName) ?? new Shader(shaderName)) { name = a[1] };
@@ -89,7 +84,6 @@ namespace UnityEngine
                 {
                     case "color": m.SetColor(a[1], new Color(F(a[2]), F(a[3]), F(a[4]), a.Length > 5 ? F(a[5]) : 1f)); return null;
                     case "float": m.SetFloat(a[1], F(a[2])); return null;
-                    case "tex": m.SetTexture(a[1], Asset<Texture>(a[2])); return null;
                     case "keyword": m.EnableKeyword(a[1]); return null;
                 }
                 throw new FormatException("unknown material line '" + a[0] + "'");
@@ -102,27 +96,15 @@ namespace UnityEngine
                     var n = new GameObject(a[1]);
                     n.transform.SetParent(go.transform, false);
                     if (a.Length >= 5) n.transform.localPosition = V(a, 2);
-                    if (a.Length >= 8) n.transform.localEulerAngles = V(a, 5);
-                    if (a.Length >= 11) n.transform.localScale = V(a, 8);
+                    go.GetComponentInParent<Animator>()?.AddBone(n.transform);
                     return n;
                 case "smr":
-                case "mr":
-                    Renderer r = a[0] == "smr" ? go.AddComponent<SkinnedMeshRenderer>() : (Renderer)go.AddComponent<MeshRenderer>();
-                    r.sharedMaterials = a.Skip(1).Select(Asset<Material>).ToArray();
-                    return null;
-                case "box":
-                    var b = go.AddComponent<BoxCollider>();
-                    b.center = V(a, 1);
-                    b.size = V(a, 4);
-                    return null;
-                case "sphere":
-                    var s = go.AddComponent<SphereCollider>();
-                    s.center = V(a, 1);
-                    s.radius = F(a[4]);
+                    go.AddComponent<SkinnedMeshRenderer>().sharedMaterials = a.Skip(1).Select(Asset<Material>).ToArray();
                     return null;
                 case "animator": Anim(); return null;
                 case "layer": Anim().AddLayer(rest); return null;
-                case "param": Enum.Parse(typeof(AnimatorControllerParameterType), a[1]); Anim().AddParameter(a[2]); return null;
+                case "param": Anim().AddParameter(a[2], (AnimatorControllerParameterType)Enum.Parse(typeof(AnimatorControllerParameterType), a[1])); return null;
+                case "clip": Anim().AddClip(a[1], F(a[2]), a.Skip(3).ToArray()); return null;
                 case "event": Anim().AddClipEvent(a[1], F(a[2]), a[3], a.Length > 4 ? a[4] : null); return null;
             }
             throw new FormatException("unknown line '" + a[0] + "'");

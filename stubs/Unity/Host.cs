@@ -49,7 +49,6 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            Time.frameCount++;
             Time.now += Time.deltaTime;
             Time.unscaledNow += Time.Step;
 

@@ -232,7 +232,6 @@ namespace UnityEngine
             set => localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
-        public Vector3 localEulerAngles { set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -338,7 +337,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)unscaledNow;
         public static float unscaledDeltaTime => Step;
         public static float realtimeSinceStartup => (float)unscaledNow;
-        public static int frameCount { get; internal set; }
     }
 
     public enum LogType { Error, Exception }

@@ -14,17 +14,22 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        // A constant, a range between two constants, or a curve times a multiplier.
         public struct MinMaxCurve
         {
-            public MinMaxCurve(float min, float max) { }
-            public MinMaxCurve(float multiplier, AnimationCurve curve) { }
-            public static implicit operator MinMaxCurve(float constant) => default;
+            public float constantMin, constantMax, curveMultiplier;
+            public AnimationCurve curve;
+            public MinMaxCurve(float min, float max) : this() { constantMin = min; constantMax = max; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant, constant);
         }
 
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Gradient gradient) { }
-            public static implicit operator MinMaxGradient(Color color) => default;
+            public Color color;
+            public Gradient gradient;
+            public MinMaxGradient(Gradient gradient) : this() { this.gradient = gradient; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient { color = color };
         }
 
         // Modules are plain settings that the system keeps; nothing is simulated or drawn.
@@ -39,7 +44,7 @@ namespace UnityEngine
 
         public class EmissionModule
         {
-            public bool enabled;
+            public bool enabled = true;
             public MinMaxCurve rateOverTime, rateOverDistance;
         }
 

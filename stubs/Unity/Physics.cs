@@ -36,14 +36,13 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         // Oriented box: the transform's rotation and lossy scale, in its local frame.
         internal override bool Hit(Vector3 o, Vector3 d, out float t, out Vector3 normal)
         {
             t = 0f; normal = Vector3.zero;
-            Vector3 lo = transform.InverseTransformPoint(o) - center, ld = transform.InverseTransformVector(d), s = transform.lossyScale;
+            Vector3 lo = transform.InverseTransformPoint(o), ld = transform.InverseTransformVector(d), s = transform.lossyScale;
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
             int axis = 0;
             float sign = 1f;
@@ -70,14 +69,13 @@ namespace UnityEngine
 
         public override Vector3 ClosestPoint(Vector3 p)
         {
-            Vector3 l = transform.InverseTransformPoint(p) - center, h = size * 0.5f;
-            return transform.TransformPoint(center + Vector3.Max(-h, Vector3.Min(h, l)));
+            Vector3 l = transform.InverseTransformPoint(p), h = size * 0.5f;
+            return transform.TransformPoint(Vector3.Max(-h, Vector3.Min(h, l)));
         }
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
 
         private float WorldRadius { get { var s = transform.lossyScale; return radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); } }
@@ -85,7 +83,7 @@ namespace UnityEngine
         internal override bool Hit(Vector3 o, Vector3 d, out float t, out Vector3 normal)
         {
             t = 0f; normal = Vector3.zero;
-            Vector3 c = transform.TransformPoint(center), oc = o - c;
+            Vector3 c = transform.position, oc = o - c;
             float r = WorldRadius, b = Vector3.Dot(oc, d), cc = oc.sqrMagnitude - r * r;
             if (cc > 0f && b > 0f) return false;
             float disc = b * b - cc;
@@ -98,7 +96,7 @@ namespace UnityEngine
 
         public override Vector3 ClosestPoint(Vector3 p)
         {
-            Vector3 c = transform.TransformPoint(center), v = p - c;
+            Vector3 c = transform.position, v = p - c;
             float r = WorldRadius;
             return v.magnitude <= r ? p : c + v.normalized * r;
         }

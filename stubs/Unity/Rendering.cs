@@ -124,7 +124,6 @@ namespace UnityEngine
         private Dictionary<string, object> values = new Dictionary<string, object>();
         private HashSet<string> keywords = new HashSet<string>();
         public Shader shader;
-        public int renderQueue = -1;
 
         internal static Material Default => defaultMat ?? (defaultMat = new Material(Shader.Find("Standard")) { name = "Default-Material" });
         private static Material defaultMat;
@@ -134,7 +133,6 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
-            renderQueue = source.renderQueue;
             values = new Dictionary<string, object>(source.values);
             keywords = new HashSet<string>(source.keywords);
         }
