@@ -134,8 +134,6 @@ namespace Example
         }
 
         static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
-        static string Range(ParticleSystem.MinMaxCurve c) => c.constantMin == c.constantMax
-            ? c.constantMax.ToString("0.##", CultureInfo.InvariantCulture) : string.Format(CultureInfo.InvariantCulture, "{0:0.##}..{1:0.##}", c.constantMin, c.constantMax);
 
         // Euler angles in Unity's order (Z, then X, then Y), read back from where the axes point.
         static string Euler(Quaternion q)
@@ -198,7 +196,7 @@ namespace Example
             // The mod's own effects (CinderwakeVFX objects) alive now.
             Console.WriteLine("vfx: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Transform>()
                 .Where(t => t.name.StartsWith("CW_") && !t.name.StartsWith("CW_Anchor_")).Select(t => t.name + (t.parent != null ? " on " + t.parent.name : "")
-                    + (t.GetComponent<ParticleSystem>() is ParticleSystem ps && ps.emission.enabled ? " rate " + Range(ps.emission.rateOverTime) : ""))
+                    + (t.GetComponent<ParticleSystem>() is ParticleSystem ps && ps.emission.enabled ? " rate " + ps.emission.rateOverTime.constantMax.ToString("0.##", CultureInfo.InvariantCulture) : ""))
                 .GroupBy(n => n).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
             foreach (var c in Chat.log) Console.WriteLine("chat: " + c);
             Chat.log.Clear();
