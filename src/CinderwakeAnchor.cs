@@ -11,6 +11,8 @@ namespace Cinderwake
         public Vector3 position;
         private float expireTime;
         private GameObject marker;
+        // Made anew for each lantern, so Clear destroys them with the marker.
+        private Material glass, heartGlow;
 
         /// <summary>
         /// False once the lifetime has passed, even before Update has destroyed the marker, and
@@ -52,7 +54,7 @@ namespace Cinderwake
             }
 
             // Four flat glass panels around the heart, each facing outward
-            Material glass = new(Shader.Find("Sprites/Default")) { color = new Color(0.45f, 0.82f, 1f, 0.22f) };
+            glass = new(Shader.Find("Sprites/Default")) { color = new Color(0.45f, 0.82f, 1f, 0.22f) };
             for (int i = 0; i < 4; i++)
             {
                 Transform panel = Part(root, PrimitiveType.Cube, Vector3.zero, new Vector3(0.24f, 0.52f, 0.01f), glass);
@@ -76,7 +78,7 @@ namespace Cinderwake
             Part(root, PrimitiveType.Cube, new Vector3(0f, 1.10f, 0f), new Vector3(0.14f, 0.025f, 0.025f), metal);
 
             // Gathering flame and glow
-            Transform heart = Part(root, PrimitiveType.Sphere, new Vector3(0f, 0.33f, 0f), new Vector3(0.11f, 0.15f, 0.11f), new Material(Shader.Find("Sprites/Default")) { color = new Color(0.9f, 0.98f, 1f, 1f) });
+            Transform heart = Part(root, PrimitiveType.Sphere, new Vector3(0f, 0.33f, 0f), new Vector3(0.11f, 0.15f, 0.11f), heartGlow = new Material(Shader.Find("Sprites/Default")) { color = new Color(0.9f, 0.98f, 1f, 1f) });
             // Root has not been moved yet, so root.position equals pos here. The flame point is
             // therefore 0.22 above the placed position.
             CinderwakeVFX.Flames(root, root.position + Vector3.up * 0.22f, 26f, 0.32f, 0.45f, 0.35f, 0.05f);
@@ -137,6 +139,8 @@ namespace Cinderwake
         public void Clear()
         {
             if (marker != null) Object.Destroy(marker);
+            if (glass != null) Object.Destroy(glass);
+            if (heartGlow != null) Object.Destroy(heartGlow);
             marker = null;
         }
 

@@ -138,7 +138,7 @@ namespace Cinderwake
                     // only for KEEPER. The cloak parts show unless listed in hide; WAYFARER keeps
                     // Cinderwake_Hood but drops both cloaks.
                     bool on = n.StartsWith("SK_") ? n.StartsWith("SK_" + p.id + "_") : Array.IndexOf(p.hide, n) < 0;
-                    defParams.gameObjectActivations[i] = new SkinDef.GameObjectActivation { gameObject = objs[i], shouldActivate = on };
+                    defParams.gameObjectActivations[i] = new SkinDefParams.GameObjectActivation { gameObject = objs[i], shouldActivate = on };
                 }
                 // No skin swaps meshes, projectile ghosts or minion skins.
                 defParams.meshReplacements = new SkinDefParams.MeshReplacement[0];

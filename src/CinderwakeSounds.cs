@@ -61,9 +61,9 @@ namespace Cinderwake
                 // Dump the list next to the plugin so names can be picked in the config file.
                 var sb = new StringBuilder();
                 foreach (string e in set.OrderBy(e => e)) sb.AppendLine(e);
-                // A failure writing this file also lands in the catch, discarding a list that was
-                // read.
-                File.WriteAllText(Path.Combine(pluginDir, "cinderwake_sound_events.txt"), sb.ToString());
+                // A failure writing this file is only logged; the list that was read is kept.
+                try { File.WriteAllText(Path.Combine(pluginDir, "cinderwake_sound_events.txt"), sb.ToString()); }
+                catch (Exception e) { CinderwakePlugin.Log.LogWarning("[Cinderwake] Could not write sound list: " + e.Message); }
                 CinderwakePlugin.Log.LogInfo("[Cinderwake] " + set.Count + " sound events found.");
                 return set;
             }

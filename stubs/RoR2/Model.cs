@@ -66,12 +66,6 @@ namespace RoR2
     // child position) under the model it is applied to, which may be a spawned copy.
     public class SkinDef : ScriptableObject
     {
-        public struct GameObjectActivation
-        {
-            public GameObject gameObject;
-            public bool shouldActivate;
-        }
-
         public SkinDef[] baseSkins;
         public Sprite icon;
         public string nameToken;
@@ -135,9 +129,6 @@ namespace RoR2
         {
             public GameObject gameObject;
             public bool shouldActivate;
-
-            public static implicit operator GameObjectActivation(SkinDef.GameObjectActivation a) =>
-                new GameObjectActivation { gameObject = a.gameObject, shouldActivate = a.shouldActivate };
         }
 
         public struct MeshReplacement { }
