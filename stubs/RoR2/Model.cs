@@ -94,14 +94,12 @@ namespace RoR2
                 var model = modelObject.GetComponent<CharacterModel>();
                 if (model != null) model.baseRendererInfos = mapped;
             }
-            var activations = new List<KeyValuePair<GameObject, bool>>();
             if (skinDefParams != null && skinDefParams.gameObjectActivations != null)
-                foreach (var a in skinDefParams.gameObjectActivations) activations.Add(new KeyValuePair<GameObject, bool>(a.gameObject, a.shouldActivate));
-            foreach (var a in activations)
-            {
-                var t = a.Key != null ? Remap(root, target, a.Key.transform) : null;
-                if (t != null) t.gameObject.SetActive(a.Value);
-            }
+                foreach (var a in skinDefParams.gameObjectActivations)
+                {
+                    var t = a.gameObject != null ? Remap(root, target, a.gameObject.transform) : null;
+                    if (t != null) t.gameObject.SetActive(a.shouldActivate);
+                }
         }
 
         private static Transform Remap(Transform root, Transform target, Transform t)
