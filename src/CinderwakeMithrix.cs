@@ -13,12 +13,12 @@ namespace Cinderwake
     internal static class CinderwakeMithrix
     {
         /// <summary>
-        /// -1 means "not resolved yet". Indices() looks up any index still at -1 again on its next
-        /// call.
+        /// None means "not resolved yet". Indices() looks up any index still at None again on its
+        /// next call.
         /// </summary>
-        private static BodyIndex brother = (BodyIndex)(-1);
-        private static BodyIndex brotherHurt = (BodyIndex)(-1);
-        private static BodyIndex cinderwake = (BodyIndex)(-1);
+        private static BodyIndex brother = BodyIndex.None;
+        private static BodyIndex brotherHurt = BodyIndex.None;
+        private static BodyIndex cinderwake = BodyIndex.None;
 
         private static string scene;
         private static int brotherSpawns;
@@ -50,9 +50,9 @@ namespace Cinderwake
         /// </summary>
         private static void Indices()
         {
-            if ((int)brother == -1) brother = BodyCatalog.FindBodyIndex("BrotherBody");
-            if ((int)brotherHurt == -1) brotherHurt = BodyCatalog.FindBodyIndex("BrotherHurtBody");
-            if ((int)cinderwake == -1) cinderwake = BodyCatalog.FindBodyIndex("CinderwakeBody");
+            if (brother == BodyIndex.None) brother = BodyCatalog.FindBodyIndex("BrotherBody");
+            if (brotherHurt == BodyIndex.None) brotherHurt = BodyCatalog.FindBodyIndex("BrotherHurtBody");
+            if (cinderwake == BodyIndex.None) cinderwake = BodyCatalog.FindBodyIndex("CinderwakeBody");
         }
 
         // Encounter state is keyed to the active scene.
