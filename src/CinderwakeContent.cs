@@ -84,8 +84,7 @@ namespace Cinderwake
                 const int len = 64;
                 // The texture is 8 wide and 64 tall; the falloff runs along v, across the line's
                 // width.
-                var t = new Texture2D(8, len, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
-                softLine = t;
+                softLine = new Texture2D(8, len, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, filterMode = FilterMode.Bilinear };
                 for (int y = 0; y < len; y++)
                 {
                     // Row 0 gives d of about 0.98, and row 31 gives about 0.02.

@@ -108,9 +108,8 @@ namespace Cinderwake
 
             if (Wildfire && NetworkServer.active && body.healthComponent != null && body.healthComponent.alive)
             {
-                float heal = MendStolenHeart;
                 // 0.02 heals 2% of full health per second while Wildfire lasts.
-                if (heal > 0f) body.healthComponent.Heal(body.healthComponent.fullHealth * heal * dt, default(ProcChainMask));
+                if (MendStolenHeart > 0f) body.healthComponent.Heal(body.healthComponent.fullHealth * MendStolenHeart * dt, default(ProcChainMask));
             }
 
             // Achievement clock: cap the meter for a minute without letting it empty

@@ -95,9 +95,8 @@ namespace Cinderwake
             Step("config", BindExtraConfig, important: false);
             // The plugin folder comes from the DLL's own location; sounds load before the bundle
             // and do not depend on it.
-            var dirEarly = Path.GetDirectoryName(Info.Location);
-            Step("sounds", () => CinderwakeSounds.Init(Config, dirEarly), important: false);
-            var dir = dirEarly;
+            var dir = Path.GetDirectoryName(Info.Location);
+            Step("sounds", () => CinderwakeSounds.Init(Config, dir), important: false);
             var bundlePath = FindBundle(dir);
             if (bundlePath == null)
             {

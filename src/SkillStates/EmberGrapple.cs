@@ -31,7 +31,7 @@ namespace Cinderwake.SkillStates
             Ray aim = GetAimRay();
 
             // The ray can stop on world geometry or on precise entity hurtboxes.
-            int mask = (int)LayerIndex.world.mask | (int)LayerIndex.entityPrecise.mask;
+            int mask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
             RaycastHit hit;
 
             hasTarget = Physics.Raycast(aim, out hit, range, mask, QueryTriggerInteraction.Ignore);

@@ -37,7 +37,7 @@ namespace Cinderwake.SkillStates
         /// <summary>Where the aim lands: the first world or hurtbox hit within range, else the point at range.</summary>
         public static Vector3 AimPoint(Ray aim, float range, out bool hit)
         {
-            int mask = (int)LayerIndex.world.mask | (int)LayerIndex.entityPrecise.mask;
+            int mask = LayerIndex.world.mask | LayerIndex.entityPrecise.mask;
             hit = Physics.Raycast(aim, out RaycastHit h, range, mask, QueryTriggerInteraction.Ignore);
             return hit ? h.point : aim.GetPoint(range);
         }
