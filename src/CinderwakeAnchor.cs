@@ -78,7 +78,7 @@ namespace Cinderwake
             Part(root, PrimitiveType.Cube, new Vector3(0f, 1.10f, 0f), new Vector3(0.14f, 0.025f, 0.025f), metal);
 
             // Gathering flame and glow
-            Transform heart = Part(root, PrimitiveType.Sphere, new Vector3(0f, 0.33f, 0f), new Vector3(0.11f, 0.15f, 0.11f), heartGlow = new Material(Shader.Find("Sprites/Default")) { color = new Color(0.9f, 0.98f, 1f, 1f) });
+            Transform heart = Part(root, PrimitiveType.Sphere, new Vector3(0f, 0.33f, 0f), new Vector3(0.11f, 0.15f, 0.11f), heartGlow = new Material(Shader.Find("Sprites/Default")) { color = CinderwakeContent.Core });
             // Root has not been moved yet, so root.position equals pos here. The flame point is
             // therefore 0.22 above the placed position.
             CinderwakeVFX.Flames(root, root.position + Vector3.up * 0.22f, 26f, 0.32f, 0.45f, 0.35f, 0.05f);

@@ -100,7 +100,7 @@ namespace Cinderwake
             coronaB = Sprite("CoronaOuter", CinderwakeVFX.CoronaTexture, new Color(blue.r, blue.g, blue.b, 0.55f), -14f);
             coronaA = Sprite("CoronaInner", CinderwakeVFX.CoronaTexture, new Color(cyan.r, cyan.g, cyan.b, 0.8f), 22f);
             glow = Sprite("Glow", CinderwakeVFX.GlowTexture, new Color(cyan.r, cyan.g, cyan.b, 0.9f), 0f);
-            core = Sprite("Core", CinderwakeVFX.GlowTexture, new Color(1f, 1f, 1f, 1f), 0f);
+            core = Sprite("Core", CinderwakeVFX.GlowTexture, Color.white, 0f);
             streak = Sprite("Streak", CinderwakeVFX.StreakTexture, new Color(hot.r, hot.g, hot.b, 0.7f), 0f);
 
             // Thin flat cross arms that flare outward and fade.

@@ -21,7 +21,7 @@ namespace Cinderwake.SkillStates
             CinderwakeHeat heat = CinderwakeHeat.Get(characterBody);
             // Heat shortens the shot cycle by up to 35%. At heat 50 the factor is 0.825, and at
             // heat 100 it is 0.65, giving 0.34 × 0.65 = 0.221 s at attack speed 1.
-            float spool = heat != null ? 1f - 0.35f * (heat.heat / 100f) : 1f;
+            float spool = heat != null ? 1f - 0.35f * (heat.heat / CinderwakeHeat.Max) : 1f;
 
             duration = baseDuration * spool / attackSpeedStat;
             // The bolt leaves a quarter of the way into the cycle.
